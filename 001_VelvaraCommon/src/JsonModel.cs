@@ -1,0 +1,7 @@
+using System.Collections; 
+namespace Velvara.Common
+{
+  public class JsonModel:Hashtable
+    {
+    }
+}
