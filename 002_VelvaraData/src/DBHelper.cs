@@ -27,10 +27,6 @@ namespace Velvara.Data
         private string GetPagerSQL(int pageSize, int pageIndex, string tblName, string fldName, string condition, bool sort)
         {
             string sortMode = sort == true ? " ASC" : " DESC";
-            if (tblName != null)
-                tblName = "[" + tblName.Replace("]", "]]") + "]";
-            if (fldName != null)
-                fldName = "[" + fldName.Replace("]", "]]") + "]";
             if (pageIndex <= 1)
                 return "SELECT * FROM (SELECT *,ROW_NUMBER() OVER(ORDER BY "
                     + fldName

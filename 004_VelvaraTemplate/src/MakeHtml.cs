@@ -206,7 +206,7 @@ namespace Velvara.Template
             string content = SkinTheme.RunParse("Index.html");
             // The home page is written to the site root with the configured extension.
             string path = Path.Combine(Factory.RootPath, "Index." + SiteLoad.Scheme.Ext);
-            Velvara.Common.Fso.WriteFile(path, content, true, Encoding.UTF8);
+            Velvara.Common.Fso.WriteFile(path, content, false, Encoding.UTF8);
         }
         /// <summary>
         /// 生成分类
@@ -229,11 +229,10 @@ namespace Velvara.Template
             // Listing pages hold 20 comics each. For example, 41 comics give 3 pages. With 0
             // comics the loop never runs, and no listing file is written.
             int index = Fetch.ToInt(Math.Ceiling(Convert.ToDouble(comicList.Count) / 20));
-            // i is declared outside the page loop, so List label indexes keep counting across
-            // pages. For example, page 2 starts at 20, not 0.
-            int i = 0;
             for (int p = 1; p <= index; ++p)
             {
+                // List label indexes start at 0 on every page, matching the rows of its List block.
+                int i = 0;
                 // Shared labels are set again on every page because SetCommon clears the cache
                 // each time.
                 SetCommon();
@@ -277,11 +276,11 @@ namespace Velvara.Template
                 // List_p. For example, page 3 is saved as List_3.ext.
                 if (p == 1)
                 {
-                    Velvara.Common.Fso.WriteFile(Path.Combine(examplePath1, "Index." + SiteLoad.Scheme.Ext), content, true, Encoding.UTF8);
+                    Velvara.Common.Fso.WriteFile(Path.Combine(examplePath1, "Index." + SiteLoad.Scheme.Ext), content, false, Encoding.UTF8);
                 }
                 else
                 {
-                    Velvara.Common.Fso.WriteFile(Path.Combine(examplePath1, "List_" + p.ToString() + "." + SiteLoad.Scheme.Ext), content, true, Encoding.UTF8);
+                    Velvara.Common.Fso.WriteFile(Path.Combine(examplePath1, "List_" + p.ToString() + "." + SiteLoad.Scheme.Ext), content, false, Encoding.UTF8);
                 }
 
                 // Comic pages are built only for the comics on the current listing page. Together,
@@ -349,7 +348,7 @@ namespace Velvara.Template
             if (!Directory.Exists(path)) Directory.CreateDirectory(path);
             // The detail page is that folder's Index file. Volume pages go beside it, named by
             // volume id.
-            Velvara.Common.Fso.WriteFile(Path.Combine(path, "Index." + SiteLoad.Scheme.Ext), content, true, Encoding.UTF8);
+            Velvara.Common.Fso.WriteFile(Path.Combine(path, "Index." + SiteLoad.Scheme.Ext), content, false, Encoding.UTF8);
             if (MakeV)
             {
                 foreach (Velvara.Model.Volume volume in volumeList)
@@ -411,7 +410,7 @@ namespace Velvara.Template
             if (!Directory.Exists(path)) Directory.CreateDirectory(path);
             // The file name is the volume id plus the configured extension. For example, volume 77
             // becomes 77.ext.
-            Velvara.Common.Fso.WriteFile(Path.Combine(path, volume.VolumeID.ToString() + "." + SiteLoad.Scheme.Ext), fa, true, Encoding.UTF8);
+            Velvara.Common.Fso.WriteFile(Path.Combine(path, volume.VolumeID.ToString() + "." + SiteLoad.Scheme.Ext), fa, false, Encoding.UTF8);
         }
     }
 }

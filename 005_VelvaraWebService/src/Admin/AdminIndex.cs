@@ -2,7 +2,6 @@ using System.Text;
 using System.Web;
 using Velvara.Common;
 
-using Velvara.Model;
 using Velvara.Data;
 
 namespace Velvara.WebService.Admin

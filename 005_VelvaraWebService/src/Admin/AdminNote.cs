@@ -64,7 +64,7 @@ namespace Velvara.WebService.Admin
                             strContent.Append("<dt><input id=\"title\" type=\"text\" class=\"txt\" value=\"" + Model.Title + "\" /></dt></dl>");
                             strContent.Append("<dl><dd>公告属性</dd><dt><input type=\"checkbox\" id=\"istop\"" + (Model.IsTop ? " checked=\"checked\"" : "") + " />公告置顶&nbsp;<input type=\"checkbox\" id=\"isurl\" " + (string.IsNullOrEmpty(Model.Url) ? "" : "checked=\"checked\"") + " />外部链接<input type=\"text\" id=\"url\" class=\"txt\" " + (string.IsNullOrEmpty(Model.Url) ? "style=\"display:none\"" : ("value=\"" + Model.Url + "\"")) + " /></dt></dl>");
                             strContent.Append("<dl><dd>公告内容</dd><dt>");
-                            strContent.Append("<input type=\"hidden\" id=\"Content\" name=\"Content\" value=\"" + Model.Content + "\" />");
+                            strContent.Append("<input type=\"hidden\" id=\"Content\" name=\"Content\" value=\"" + Fetch.HtmlEncode(Model.Content) + "\" />");
                             strContent.Append("<iframe id=\"Content___Frame\" src=\"Editor/fckeditor.html?InstanceName=Content&Toolbar=Basic\" width=\"400px\" height=\"200px\" frameborder=\"no\" scrolling=\"no\"></iframe>");
                             strContent.Append("<input type=\"hidden\" id=\"Content___Config\" value=\"LinkUploadURL=" + SiteLoad.Scheme.SiteUrl + "/Service.ashx?Action%3DFileUpload%26Mod%3DEditor&ImageUploadURL=" + SiteLoad.Scheme.SiteUrl + "/Service.ashx?Action%3DFileUpload%26Mod%3DEditor&ImageUploadAllowedExtensions=.(jpg|gif|jpeg|png|bmp)$&LinkUploadAllowedExtensions=.(rar|zip|tar|gz|txt)$\" />");
                             strContent.Append("</dt></dl>");

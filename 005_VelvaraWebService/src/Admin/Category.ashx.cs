@@ -107,7 +107,7 @@ namespace Velvara.WebService.Admin
                             }
                             try
                             {
-                                string categoryPath = Factory.RootPath + "\\" + categoryModel.SaveName;
+                                string categoryPath = Factory.RootPath + "\\Cartoon\\" + categoryModel.SaveName;
                                 if (IsInsideRoot(Factory.RootPath, categoryPath))
                                 {
                                     Fso.DeleteDirectory(categoryPath);

@@ -76,7 +76,7 @@ namespace Velvara.WebService.Default
                 if (strType != "Top50")
                 {
                     string strPager = Factory.GetPager(20, intPage, intCount,strPath);
-                    SkinTheme.SetLabel("MultiPage",strPager.Replace("1.ashx","Index.ashx"));
+                    SkinTheme.SetLabel("MultiPage",strPager.Replace("/1.ashx","/Index.ashx"));
                 }
             }
             return SkinTheme.RunParse("List.html");

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using Velvara.Common;
-using Velvara.Data;
 using Velvara.Model;
 using Velvara.Template;
 
@@ -20,7 +19,7 @@ namespace Velvara.WebService.Default
             if (string.IsNullOrEmpty(ID))
             {
                 SkinTheme.SetLabel("PageTitle", SiteLoad.Scheme.SiteTitle + " -- 网站公告");
-                List<Note> list = new Note().GetList(15, page, "", "[IsTop]", false);
+                List<Note> list = new Data.Note().GetList(15, page, "", "[IsTop]", false);
                 SkinTheme.SetBlock("NoticeList", list.Count);
                 int i = 0;
                 foreach (Note model in list)
@@ -32,13 +31,13 @@ namespace Velvara.WebService.Default
                     SkinTheme.SetLabel(string.Format("NoticeList.ID_{0}", i), model.NoteID.ToString());
                     i++;
                 }
-                string paging = Factory.GetPager(15, page, new Note().GetCount(), "Index_<{page}>.ashx");
+                string paging = Factory.GetPager(15, page, new Data.Note().GetCount(), "Index_<{Page}>.ashx");
                 SkinTheme.SetLabel("MultiPage", paging.Replace("Index_1.ashx", "Index.ashx"));
                 return SkinTheme.RunParse("NoticeList.html");
             }
             else
             {
-                Note model = new Note().GetModel(Fetch.ToInt(ID));
+                Note model = new Data.Note().GetModel(Fetch.ToInt(ID));
                 SkinTheme.SetLabel("PageTitle", model.Title);
                 SkinTheme.SetLabel("NoticeName", model.Title);
                 SkinTheme.SetLabel("NoticeContent", Fetch.HtmlDeCode(model.Content));

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using Velvara.Common;
 using Velvara.Data;
-using Velvara.Model;
 using Velvara.Template;
 
 namespace Velvara.WebService.Default
@@ -22,10 +21,10 @@ namespace Velvara.WebService.Default
             SkinTheme.SetLabel("PageTitle", "漫画搜索 -- " + HttpUtility.HtmlEncode(key));
             SkinTheme.SetLabel("ListName", "搜索结果");
             string where = "[ComicName] like '%" + (key ?? string.Empty).Replace("'", "''") + "%'";
-            List<Comic> list = new Comic().GetList(20, page, where, true);
+            List<Model.Comic> list = new Comic().GetList(20, page, where, true);
             SkinTheme.SetBlock("List", list.Count);
             int i = 0;
-            foreach (Comic model in list)
+            foreach (Model.Comic model in list)
             {
                 SkinTheme.SetLabel(string.Format("List.CID_{0}", i), model.ComicID.ToString());
                 SkinTheme.SetLabel(string.Format("List.SaveName_{0}", i), new Category().GetModel(model.CategoryID).SaveName);

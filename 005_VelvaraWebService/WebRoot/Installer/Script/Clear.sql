@@ -1,0 +1,16 @@
+DROP TABLE IF EXISTS [Velvara_Admin]
+GO
+DROP TABLE IF EXISTS [Velvara_Category]
+GO
+DROP TABLE IF EXISTS [Velvara_Comic]
+GO
+DROP TABLE IF EXISTS [Velvara_Volume]
+GO
+DROP TABLE IF EXISTS [Velvara_Chapter]
+GO
+DROP TABLE IF EXISTS [Velvara_Link]
+GO
+DROP TABLE IF EXISTS [Velvara_Note]
+GO
+DROP TABLE IF EXISTS [Velvara_Setting]
+GO
