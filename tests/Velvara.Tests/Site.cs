@@ -16,7 +16,7 @@ namespace Velvara.Tests
         public readonly string RunDir = Directory.CreateTempSubdirectory("velvara").FullName;
         public readonly int WebPort = FreePort(), SqlPort = FreePort();
         public readonly string Url;
-        public readonly CookieContainer Cookies = new CookieContainer();
+        public readonly CookieJar Cookies = new CookieJar();
         public readonly HttpClient Http;
 
         public Site()
@@ -33,9 +33,10 @@ namespace Velvara.Tests
             Http = Client(Cookies);
         }
 
-        public HttpClient Client(CookieContainer cookies)
+        public HttpClient Client(CookieJar cookies)
         {
-            return new HttpClient(new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = false }) { BaseAddress = new Uri(Url), Timeout = TimeSpan.FromMinutes(2) };
+            cookies.InnerHandler = new HttpClientHandler { UseCookies = false, AllowAutoRedirect = false };
+            return new HttpClient(cookies) { BaseAddress = new Uri(Url), Timeout = TimeSpan.FromMinutes(2) };
         }
 
         private static int FreePort()
@@ -86,14 +87,16 @@ namespace Velvara.Tests
             var import = Json(Post("Installer/Script/Setup.ashx?Action=Import", new { db.dbhost, db.dbuser, db.dbpass, dbname, NewDB = newDb ? "Yes" : "No" }));
             if (import.GetProperty("State").GetInt32() != 0) return import;
             Json(Post("Installer/Script/Setup.ashx?Action=CreateUser", new { }));
-            return Json(Post("Installer/Script/Setup.ashx?Action=End", new { db.dbhost, db.dbuser, db.dbpass, dbname, loginname = "admin", username = "站长", userpass = pass, email = "admin@example.com" }));
+            var end = Json(Post("Installer/Script/Setup.ashx?Action=End", new { db.dbhost, db.dbuser, db.dbpass, dbname, loginname = "admin", username = "站长", userpass = pass, email = "admin@example.com" }));
+            Thread.Sleep(2000); // Mono restarts the site once it sees the new Web.Config
+            return end;
         }
 
         /// <summary>Signs in as the console does: captcha image, then Login Check with the code it set.</summary>
-        public string SignIn(HttpClient client, CookieContainer cookies, string user = "admin", string pass = "secret", string code = null)
+        public string SignIn(HttpClient client, CookieJar cookies, string user = "admin", string pass = "secret", string code = null)
         {
             client.GetByteArrayAsync("Service.ashx?Action=ValiCode").Wait();
-            code ??= cookies.GetCookies(new Uri(Url))["VelvaraComic_Code"].Value;
+            code ??= cookies["VelvaraComic_Code"];
             return Admin(new { Module = "Login", Action = "Check", username = user, password = pass, code }, client);
         }
 
@@ -110,6 +113,30 @@ namespace Velvara.Tests
         }
     }
 
+    /// <summary>
+    /// The browser's cookie handling for one site: the site sets its cookies with an empty domain attribute,
+    /// which browsers take as the host and HttpClient's CookieContainer refuses.
+    /// </summary>
+    public class CookieJar : DelegatingHandler
+    {
+        private readonly Dictionary<string, string> cookies = new Dictionary<string, string>();
+
+        public string this[string name] => cookies[name];
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
+        {
+            if (cookies.Count > 0) request.Headers.Add("Cookie", string.Join("; ", cookies.Select(c => c.Key + "=" + c.Value)));
+            var response = await base.SendAsync(request, token);
+            foreach (var header in response.Headers.TryGetValues("Set-Cookie", out var values) ? values : Array.Empty<string>())
+            {
+                string pair = header.Split(';')[0];
+                int eq = pair.IndexOf('=');
+                cookies[pair.Substring(0, eq)] = pair.Substring(eq + 1);
+            }
+            return response;
+        }
+    }
+
     /// <summary>An installed site with the admin signed in, shared by the console and front-site tests.</summary>
     public class InstalledSite : Site
     {
@@ -117,6 +144,47 @@ namespace Velvara.Tests
         {
             Install("VelvaraComic");
             SignIn(Http, Cookies);
+        }
+    }
+
+    /// <summary>Console requests that several tests need, sent as Images/Js/_Adm.js sends them.</summary>
+    public static class Requests
+    {
+        public static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAFklEQVR4nGP4z8DAwMDAxMDAwMDAAAANHQEDasKb6QAAAABJRU5ErkJggg==");
+        public static readonly byte[] Jpeg = Convert.FromBase64String("/9j/4AAQSkZJRgABAQEASABIAAD/2wBDAP//////////////////////////////////////////////////////////////////////////////////////wgALCAABAAEBAREA/8QAFBABAAAAAAAAAAAAAAAAAAAAAP/aAAgBAQABPxA=");
+
+        /// <summary>The id in the first $.Run(module,2,ID...) link of a list row holding the text.</summary>
+        public static long Id(string list, string module, string text)
+        {
+            var row = list.Split("<tr").First(r => r.Contains(">" + text + "<"));
+            return long.Parse(Regex.Match(row, @"\$\.Run\(" + module + @",2,(\d+)").Groups[1].Value);
+        }
+
+        public static int AddCategory(this Site site, string name, string save)
+        {
+            Assert.Equal("1", site.Admin(new { Module = "Category", Action = "Add", Name = name, Save = save, Key = name, Des = name }));
+            return (int)Id(site.Admin(new { Module = "Category" }), "4", name);
+        }
+
+        public static long AddComic(this Site site, string name, int category, bool accept = true)
+        {
+            string face = site.Upload("Mod=Face", ("face.png", Png));
+            Assert.Equal("1", site.Admin(new { Module = "Comic", Action = "Add", ComicName = name, CategoryID = category, Author = "作者", OtherName = "", State = 0, Tag = "标签", Intro = name + "简介", Language = 0, Color = 0, Face = face }));
+            long id = long.Parse(Regex.Match(site.Admin(new { Module = "Comic" }), @"\$\.Run\(5,2,(\d+),1\)"">" + Regex.Escape(name) + "<").Groups[1].Value);
+            if (accept) Assert.Equal("1", site.Admin(new { Module = "Comic", Action = "Accept", ID = id }));
+            return id;
+        }
+
+        public static long AddVolume(this Site site, long comic, string name, int order)
+        {
+            Assert.Equal("1", site.Admin(new { Module = "Volume", Action = "Add", CID = comic, VolumeName = name, OrderID = order }));
+            var list = site.Admin(new { Module = "Volume", CID = comic });
+            return long.Parse(Regex.Match(list, @"\$\.Run\(6,2,\d+," + comic + @",(\d+)\)"">" + Regex.Escape(name) + "<").Groups[1].Value);
+        }
+
+        public static string[] Chapters(this Site site, long volume, int page = 1)
+        {
+            return Regex.Matches(site.Admin(new { Module = "Chapter", VID = volume, P = page }), @"<img id=""img\d+""[^>]*src=""([^""]+)""").Select(m => m.Groups[1].Value).ToArray();
         }
     }
 
