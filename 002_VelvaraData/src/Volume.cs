@@ -201,13 +201,13 @@ namespace Velvara.Data
             }
         }
         /// <summary>
-        /// 获取前一卷
+        /// 获取同一漫画的前一卷
         /// </summary>
         /// <param name="VolumeID"></param>
         /// <returns></returns>
         public Model.Volume GetPreVolume(long VolumeID)
         {
-            string sql = "SELECT TOP 1 * FROM [Velvara_Volume] WHERE [VolumeID]<" + VolumeID + " ORDER BY [VolumeID] DESC";
+            string sql = "SELECT TOP 1 * FROM [Velvara_Volume] WHERE [VolumeID]<" + VolumeID + " AND [ComicID]=(SELECT [ComicID] FROM [Velvara_Volume] WHERE [VolumeID]=" + VolumeID + ") ORDER BY [VolumeID] DESC";
             using (SqlDataReader dr = db.ExecuteReader(CommandType.Text, sql, null))
             {
                 Model.Volume model = new Model.Volume();
@@ -219,13 +219,13 @@ namespace Velvara.Data
             }
         }
         /// <summary>
-        /// 获取后一卷
+        /// 获取同一漫画的后一卷
         /// </summary>
         /// <param name="VolumeID"></param>
         /// <returns></returns>
         public Model.Volume GetNextVolume(long VolumeID)
         {
-            string sql = "SELECT TOP 1 * FROM [Velvara_Volume] WHERE [VolumeID]>" + VolumeID + " ORDER BY [VolumeID] ASC";
+            string sql = "SELECT TOP 1 * FROM [Velvara_Volume] WHERE [VolumeID]>" + VolumeID + " AND [ComicID]=(SELECT [ComicID] FROM [Velvara_Volume] WHERE [VolumeID]=" + VolumeID + ") ORDER BY [VolumeID] ASC";
             using (SqlDataReader dr = db.ExecuteReader(CommandType.Text, sql, null))
             {
                 Model.Volume model = new Model.Volume();

@@ -137,6 +137,7 @@ namespace Velvara.Tests
 
             Func<string> row = () => site.Admin(new { Module = "Comic" }).Split("<tr").First(r => r.Contains(">封面漫画<"));
             Assert.Contains("alt=\"通过审核\"", row());
+            Assert.Contains($"$.Run(5,8,{id},1)", row());
             foreach (var (action, alt) in new[] { ("Accept", "取消审核"), ("Canel", "通过审核"), ("Top", "取消推荐"), ("Down", "推荐本漫画") })
             {
                 Assert.Equal("1", site.Admin(new { Module = "Comic", Action = action, ID = id }));
@@ -183,7 +184,7 @@ namespace Velvara.Tests
             Assert.Contains("a.txt为不允许文件类型", refused);
             site.Upload($"Mod=Chapter&CID={comic}&VID={volume}", ("01.png", Requests.Png), ("02.jpg", Requests.Jpeg), ("03.png", Requests.Png));
             var images = site.Chapters(volume);
-            Assert.Equal(3, images.Length);
+            Assert.Equal(3, images.Distinct().Count());
             Assert.Equal(new[] { ".png", ".jpg", ".png" }, images.Select(Path.GetExtension));
             Assert.All(images, i => Assert.True(File.Exists(Web(i))));
 

@@ -34,6 +34,7 @@ namespace Velvara.Tests
             Assert.Equal("1", site.Admin(new { Module = "Comic", Action = "Top", ID = d.OnePiece }));
             d.FirstVolume = site.AddVolume(d.OnePiece, "第一卷", 1);
             d.SecondVolume = site.AddVolume(d.OnePiece, "第二卷", 2);
+            site.AddVolume(d.Naruto, "第一卷", 1);
             site.Upload($"Mod=Chapter&CID={d.OnePiece}&VID={d.FirstVolume}", ("01.png", Requests.Png), ("02.jpg", Requests.Jpeg));
             site.Upload($"Mod=Chapter&CID={d.OnePiece}&VID={d.SecondVolume}", ("01.png", Requests.Png));
             d.FirstImages = site.Chapters(d.FirstVolume);
@@ -100,6 +101,7 @@ namespace Velvara.Tests
             Assert.DoesNotContain("id=\"PreVolume\"", reader);
             var next = site.Get($"Cartoon/Front/{Tid(data.OnePiece)}/{data.OnePiece}/{data.SecondVolume}.html");
             Assert.Contains($"id=\"PreVolume\" href=\"{data.FirstVolume}.html\"", next);
+            Assert.DoesNotContain("id=\"NextVolume\"", next);
         }
 
         [Fact]
