@@ -98,7 +98,6 @@
             }
         });
         $('#Start').click(function () {
-            $('#chapter').attr('multiple', 'multiple');
             var files = $('#chapter').prop('files');
             if (!files || files.length == 0) { $('#progress').html('请选择图片!'); return; }
             upload({ Mod: 'Chapter', CID: data.CID, VID: data.ID }, files, function (text) { $('#progress').html(Mark(text)); });
@@ -124,7 +123,6 @@
             else if (a == 0) { data.P = x; }
             else { data.ID = x; data.P = y; list = function () { $.Run(m, 0, y); }; }
             if (m == 4 && a == 4) { data.makeC = '1'; data.makeV = '1'; }
-            if (m == 3 || m == 4 || m == 5 || m == 9 || m == 10) list = list || function () { $.Run(m, 0); };
             if (m == 2 && a == 1) list = null;
             post(data, function (text) {
                 if (m == 1 || (m == 2 && !act)) {
