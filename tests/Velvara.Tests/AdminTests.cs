@@ -182,10 +182,10 @@ namespace Velvara.Tests
             long volume = site.AddVolume(comic, "第一卷", 1);
             var refused = site.Upload($"Mod=Chapter&CID={comic}&VID={volume}", ("a.txt", Requests.Png));
             Assert.Contains("a.txt为不允许文件类型", refused);
-            site.Upload($"Mod=Chapter&CID={comic}&VID={volume}", ("01.png", Requests.Png), ("02.jpg", Requests.Jpeg), ("03.png", Requests.Png));
+            site.Upload($"Mod=Chapter&CID={comic}&VID={volume}", ("01.png", Requests.Png), ("02.jpg", Requests.Jpeg), ("03.gif", Requests.Png)); // names differ even within one millisecond
             var images = site.Chapters(volume);
             Assert.Equal(3, images.Distinct().Count());
-            Assert.Equal(new[] { ".png", ".jpg", ".png" }, images.Select(Path.GetExtension));
+            Assert.Equal(new[] { ".png", ".jpg", ".gif" }, images.Select(Path.GetExtension));
             Assert.All(images, i => Assert.True(File.Exists(Web(i))));
 
             long first = long.Parse(Regex.Match(site.Admin(new { Module = "Chapter", VID = volume }), @"\$\.Run\(7,1,1," + volume + @",(\d+)\)").Groups[1].Value);
