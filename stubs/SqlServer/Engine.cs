@@ -232,9 +232,7 @@ sealed class Engine : IDisposable
             {
                 null => raw.sqlite3_bind_null(stmt, i),
                 long l => raw.sqlite3_bind_int64(stmt, i, l),
-                double d => raw.sqlite3_bind_double(stmt, i, d),
-                byte[] b => raw.sqlite3_bind_blob(stmt, i, b),
-                _ => raw.sqlite3_bind_text(stmt, i, v.ToString()),
+                _ => raw.sqlite3_bind_text(stmt, i, (string)v),
             };
         }
         int rc;
@@ -392,8 +390,8 @@ sealed class Engine : IDisposable
                 {
                     string s when DateTime.TryParseExact(s.Trim(), new[] { Tds.DateFormat, "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm", "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss.FFFFFFF" }, inv, DateTimeStyles.None, out var x) => x,
                     string s when DateTime.TryParse(s, inv, DateTimeStyles.None, out var x) => x,
-                    long x => new DateTime(1900, 1, 1).AddDays(x),
-                    double x => new DateTime(1900, 1, 1).AddDays(x),
+                    long x => Tds.Base1900.AddDays(x),
+                    double x => Tds.Base1900.AddDays(x),
                     string => throw new SqlError(241, "Conversion failed when converting date and/or time from character string."),
                     _ => throw ConversionError(v, "datetime"),
                 };

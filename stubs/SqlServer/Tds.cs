@@ -1,7 +1,6 @@
 // Stand-in for Microsoft SQL Server (stubs/): speaks enough TDS for Mono's SqlClient on loopback and runs the SQL on SQLite. Not part of the site.
 using System.Buffers.Binary;
 using System.Globalization;
-using System.Numerics;
 using System.Text;
 
 namespace SqlServerStub;
@@ -18,7 +17,7 @@ static class Tds
     public const ushort DoneMore = 1, DoneError = 2, DoneCount = 0x10, DoneAttn = 0x20;
     public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // SQL_Latin1_General_CP1_CI_AS
     public const string DateFormat = "yyyy-MM-dd HH:mm:ss.fff";
-    static readonly DateTime Base1900 = new DateTime(1900, 1, 1);
+    public static readonly DateTime Base1900 = new DateTime(1900, 1, 1);
 
     public static (byte type, byte status, byte[] data)? Read(Stream s)
     {
@@ -155,7 +154,7 @@ sealed class TdsReader
         return o.ToArray();
     }
 
-    // One RPC parameter value (TYPE_INFO + value), as a value SQLite can bind: long, double, string, byte[] or null.
+    // One RPC parameter value (TYPE_INFO + value) of the types that the site's DbTypes send (Int32, Int64, Boolean, DateTime, String), as a value SQLite can bind: long, string or null.
     public object ReadValue()
     {
         byte type = B();
@@ -169,62 +168,23 @@ sealed class TdsReader
                 return len switch { 1 => (long)v[0], 2 => BitConverter.ToInt16(v), 4 => BitConverter.ToInt32(v), _ => BitConverter.ToInt64(v) };
             }
             case 0x68: { B(); int len = B(); return len == 0 ? null : (object)(Bytes(len)[0] != 0 ? 1L : 0L); } // BITN
-            case 0x6D: { B(); int len = B(); if (len == 0) return null; var v = Bytes(len); return len == 4 ? (double)BitConverter.ToSingle(v) : BitConverter.ToDouble(v); } // FLTN
             case 0x6F: // DATETIMEN
             {
                 B(); int len = B();
                 if (len == 0) return null;
                 var v = Bytes(len);
-                var dt = len == 4 ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(v)).AddMinutes(BitConverter.ToUInt16(v, 2))
-                                  : Tds.FromSqlDateTime(BitConverter.ToInt32(v), BitConverter.ToUInt32(v, 4));
-                return Tds.FormatDate(dt);
+                return Tds.FormatDate(Tds.FromSqlDateTime(BitConverter.ToInt32(v), BitConverter.ToUInt32(v, 4)));
             }
-            case 0x28: { int len = B(); if (len == 0) return null; var v = Bytes(3); return Tds.FormatDate(DateTime.MinValue.AddDays(v[0] | v[1] << 8 | v[2] << 16)); } // DATE
-            case 0x2A: // DATETIME2
-            {
-                int scale = B(), len = B();
-                if (len == 0) return null;
-                var v = Bytes(len);
-                long time = 0;
-                for (int i = len - 4; i >= 0; i--) time = (time << 8) | v[i];
-                int days = v[len - 3] | v[len - 2] << 8 | v[len - 1] << 16;
-                return Tds.FormatDate(DateTime.MinValue.AddDays(days).AddTicks(time * (long)Math.Pow(10, 7 - scale)));
-            }
-            case 0x6A: case 0x6C: // DECIMALN / NUMERICN
-            {
-                B(); B(); int scale = B(), len = B();
-                if (len == 0) return null;
-                int sign = B();
-                double v = (double)new BigInteger(Bytes(len - 1), isUnsigned: true) / Math.Pow(10, scale);
-                return sign == 1 ? v : -v;
-            }
-            case 0x24: { B(); int len = B(); return len == 0 ? null : new Guid(Bytes(16)).ToString().ToUpperInvariant(); } // GUID
-            case 0xE7: case 0xEF: case 0xA7: case 0xAF: case 0xA5: case 0xAD: // (N)VARCHAR, (N)CHAR, VARBINARY, BINARY
+            case 0xE7: // NVARCHAR
             {
                 int max = U16();
-                if (type != 0xA5 && type != 0xAD) Bytes(5);
-                byte[] v;
-                if (max == 0xFFFF) v = ReadPlp();
-                else { int len = U16(); v = len == 0xFFFF ? null : Bytes(len); }
-                return Decode(type, v);
-            }
-            case 0x63: case 0x23: case 0x22: // NTEXT, TEXT, IMAGE
-            {
-                I32();
-                if (type != 0x22) Bytes(5);
-                int len = I32();
-                return Decode(type, len == -1 ? null : Bytes(len));
+                Bytes(5);
+                if (max == 0xFFFF) { var plp = ReadPlp(); return plp == null ? null : Encoding.Unicode.GetString(plp); }
+                int len = U16();
+                return len == 0xFFFF ? null : Encoding.Unicode.GetString(Bytes(len));
             }
             default:
                 throw new SqlError(8009, $"The incoming TDS RPC protocol stream uses a parameter type (0x{type:X2}) that the stub does not support.");
         }
-    }
-
-    static object Decode(byte type, byte[] v)
-    {
-        if (v == null) return null;
-        if (type == 0xE7 || type == 0xEF || type == 0x63) return Encoding.Unicode.GetString(v);
-        if (type == 0xA7 || type == 0xAF || type == 0x23) return Encoding.Latin1.GetString(v);
-        return v;
     }
 }
