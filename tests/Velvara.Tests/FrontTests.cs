@@ -28,7 +28,7 @@ namespace Velvara.Tests
         {
             var d = new Data { Category = site.AddCategory("前台", "Front") };
             for (int i = 0; i < 21; i++) site.AddComic("前台漫画" + i.ToString("00"), d.Category);
-            Thread.Sleep(1100); // SqlClient sends times to the second: the comics below are the latest updates, whatever the speed
+            Thread.Sleep(1100); // accepting a comic writes back its LastTime as DBHelper.GetDateTime read it, to the second: the comics below are the latest updates, whatever the speed
             d.OnePiece = site.AddComic("海贼王", d.Category);
             d.Naruto = site.AddComic("Naruto", d.Category);
             d.Digits = site.AddComic("100分", d.Category);
