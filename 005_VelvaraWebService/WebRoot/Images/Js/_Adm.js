@@ -79,6 +79,8 @@
 
     // 绑定表单提交; 封面和章节图片先上传, 再提交保存的路径
     function Bind(m, data, back) {
+        // 缺少必填项时返回的是表单, 以它替换当前面板
+        function Reply(text) { if (text.charAt(0) == '<') { $('#CPanel').html(text); Bind(m, data, back); } else Done(text, back); }
         $('#isurl').click(function () { $('#url').toggle(this.checked); });
         $('#Submit').click(function () {
             var send = Form(m, $.extend({}, data));
@@ -89,12 +91,12 @@
                 upload(mod, file, function (path) {
                     if (path == '' || path == '102' || path == '202' || path.charAt(0) == '#') { $('#ErrShow').html(path == '202' ? '文件类型不在允许范围!' : '文件上传失败! ' + Mark(path)); return; }
                     send[m == 5 ? 'Face' : 'ImgPath'] = path;
-                    post(send, function (text) { Done(text, back); });
+                    post(send, Reply);
                 });
             } else if (m == 5 && data.Action == 'Add') {
                 $('#ErrShow').html('请选择漫画封面!');
             } else {
-                post(send, function (text) { Done(text, back); });
+                post(send, Reply);
             }
         });
         $('#Start').click(function () {
