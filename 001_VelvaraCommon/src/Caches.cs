@@ -59,7 +59,7 @@ namespace Velvara.Common
 
         public void SetCache(string CacheKey, Object CacheData, int TimeOuts, CacheDependency CacheDep, CacheItemPriority Priority)
         {
-            ObjCache.Insert(CacheKey, CacheData, CacheDep, DateTime.MaxValue, TimeSpan.FromHours(TimeOuts), Priority, null);
+            ObjCache.Insert(CacheKey, CacheData, CacheDep, DateTime.MaxValue, TimeSpan.FromMinutes(TimeOuts), Priority, null);
         }
 
         //清空缓存

@@ -26,7 +26,7 @@ namespace Velvara.Common
         /// <param name="NewPath"></param>
         public static void CopyFile(string OldPath, string NewPath)
         {
-            if (Exists(OldPath))
+            if (Exists(Factory.MapPath(OldPath)))
             {
                 DeleteFile(NewPath); 
                 FileInfo fso = new FileInfo(Factory.MapPath(OldPath));
@@ -49,7 +49,7 @@ namespace Velvara.Common
                 string dirpath = Path.GetDirectoryName(NewPath); 
             if(!Exists ( dirpath ) )  
             CreateDirectory(dirpath ); 
-            if (Exists(OldPath))
+            if (Exists(Factory.MapPath(OldPath)))
             {
                 DeleteFile(NewPath); 
                 FileInfo fso = new FileInfo(Factory.MapPath(OldPath));

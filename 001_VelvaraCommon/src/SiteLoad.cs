@@ -30,6 +30,7 @@ namespace Velvara.Common
         /// <returns></returns>
         public static string GetLan(string sVal )
         {
+            lock (_LanCache)
             if (_LanCache.Count  <= 0)
             { 
                MntLan(); 
@@ -47,6 +48,7 @@ namespace Velvara.Common
         #region "URL转换"
         public static string GetUrl(string sVal)
         { 
+            lock (_UrlCache)
             if (_UrlCache.Count  <= 0)
             {
                 MntUrl();
@@ -258,7 +260,7 @@ namespace Velvara.Common
                 {
                     objCookie.Values.Clear();
                 }
-                objCookie.Values.Add("Code", value);
+                objCookie.Values.Add("Code", HttpServerUtility.UrlTokenEncode(MachineKey.Protect(Encoding.UTF8.GetBytes(value), "CodeCookie")));
                 HttpContext.Current.Response.Cookies.Set(objCookie);
             }
             get
@@ -267,7 +269,13 @@ namespace Velvara.Common
                 string result = string.Empty;
                 if (objCookie != null)
                 {
-                    result = objCookie.Value;
+                    try
+                    {
+                        result = Encoding.UTF8.GetString(MachineKey.Unprotect(HttpServerUtility.UrlTokenDecode(objCookie.Values.Get("Code")), "CodeCookie"));
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
                 return result;
             }

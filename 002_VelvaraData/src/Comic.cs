@@ -96,13 +96,10 @@ namespace Velvara.Data
 										      db.CreateInSqlParameter("@JoinTime",DbType.DateTime,model.JoinTime),             
 										      db.CreateInSqlParameter("@LastTime",DbType.DateTime,model.LastTime)            
 										  };
-            if (db.ExecuteNonQuery(CommandType.Text, content.ToString(), sqlParameter) > 0)
-            {
-                string sql = "SELECT TOP 1 [ComicID] FROM [Velvara_Comic] ORDER BY [ComicID] DESC";
-                long n = db.GetLong(db.ExecuteScalar(CommandType.Text, sql, null));
-                return n;
-            }
-            return 0;
+            // 新ID在同一批语句中读取, 并发添加时不会取到其他请求的记录
+            string sql = content.ToString() + ";SELECT SCOPE_IDENTITY()";
+            long n = db.GetLong(db.ExecuteScalar(CommandType.Text, sql, sqlParameter));
+            return n;
         }
         /// <summary>
         /// 更新漫画管理
@@ -239,9 +236,8 @@ namespace Velvara.Data
         /// <param name="ComicID"></param>
         public void Visit(long ComicID)
         {
-            Model.Comic model = GetModel(ComicID);
-            model.Visit = model.Visit + 1;
-            Update(model);
+            string sql = "UPDATE [Velvara_Comic] SET [Visit]=[Visit]+1 WHERE [ComicID]=@ComicID";
+            db.ExecuteNonQuery(CommandType.Text, sql, db.CreateInSqlParameter("@ComicID", DbType.Int64, ComicID));
         }
         /// <summary>
         /// 设置最后更新

@@ -233,7 +233,7 @@ namespace Velvara.Data
         {
             SqlCommand cmd = new SqlCommand();
             this.PrepareCommand(trans.Connection, cmd, cmdType, cmdText, trans, cmdParms);
-            SqlDataReader rdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            SqlDataReader rdr = cmd.ExecuteReader();
             cmd.Parameters.Clear();
             return rdr;
         }

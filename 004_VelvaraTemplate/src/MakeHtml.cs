@@ -34,7 +34,7 @@ namespace Velvara.Template
                 // The suffix i is the position in the list returned by GetList. Names and save
                 // names share this index, so both lists must be filled in the same order.
                 SkinTheme.SetLabel(string.Format("CategoryList.SaveName_{0}", i), category.SaveName);
-                SkinTheme.SetLabel(string.Format("CategoryList.Name_{0}", i), category.CategoryName);
+                SkinTheme.SetLabel(string.Format("CategoryList.Name_{0}", i), Fetch.HtmlEncode(category.CategoryName));
                 i++;
             }
             SkinTheme.SetLabel("Common.Ext", SiteLoad.Scheme.Ext);
@@ -199,8 +199,8 @@ namespace Velvara.Template
             i = 0;
             foreach (Velvara.Model.Link friend in friendList)
             {
-                SkinTheme.SetLabel(string.Format("FirendList.URL_{0}", i),friend.LinkUrl);
-                SkinTheme.SetLabel(string.Format("FirendList.Name_{0}", i), friend.LinkName);
+                SkinTheme.SetLabel(string.Format("FirendList.URL_{0}", i),Fetch.HtmlEncode(friend.LinkUrl));
+                SkinTheme.SetLabel(string.Format("FirendList.Name_{0}", i), Fetch.HtmlEncode(friend.LinkName));
                 i++;
             }
             string content = SkinTheme.RunParse("Index.html");
@@ -238,10 +238,10 @@ namespace Velvara.Template
                 SetCommon();
                 SetRecommList();
                 SetTopList();
-                SkinTheme.SetLabel("PageTitle", SiteLoad.Scheme.SiteTitle + " -- " + category.CategoryName);
-                SkinTheme.SetLabel("ListName", category.CategoryName);
-                SkinTheme.SetLabel("Common.Keywords", category.SeoKey);
-                SkinTheme.SetLabel("Common.Description", category.SeoDes);
+                SkinTheme.SetLabel("PageTitle", SiteLoad.Scheme.SiteTitle + " -- " + Fetch.HtmlEncode(category.CategoryName));
+                SkinTheme.SetLabel("ListName", Fetch.HtmlEncode(category.CategoryName));
+                SkinTheme.SetLabel("Common.Keywords", Fetch.HtmlEncode(category.SeoKey));
+                SkinTheme.SetLabel("Common.Description", Fetch.HtmlEncode(category.SeoDes));
                 SkinTheme.SetLabel("List.SaveName", category.SaveName);
                 // This fetches page p of the same filter used for the total count, 20 rows per
                 // page.
@@ -317,13 +317,13 @@ namespace Velvara.Template
             SkinTheme.SetLabel("Comic.LastName", new Velvara.Data.Volume().GetLastVolume(comic.ComicID).VolumeName);
             SkinTheme.SetLabel("Comic.State", new Velvara.Data.Comic().GetState(comic.State));
             SkinTheme.SetLabel("Comic.LastTime", comic.LastTime.ToString());
-            SkinTheme.SetLabel("PageTitle", SiteLoad.Scheme.SiteTitle + " -- " + new Velvara.Data.Category().GetModel(comic.CategoryID).CategoryName + " -- " + comic.ComicName);
+            SkinTheme.SetLabel("PageTitle", SiteLoad.Scheme.SiteTitle + " -- " + Fetch.HtmlEncode(new Velvara.Data.Category().GetModel(comic.CategoryID).CategoryName) + " -- " + comic.ComicName);
             SkinTheme.SetLabel("Comic.SaveName", new Velvara.Data.Category().GetModel(comic.CategoryID).SaveName);
             SkinTheme.SetLabel("Comic.TID", Math.Ceiling(Convert.ToDouble(comic.ComicID) / 1000).ToString());
             SkinTheme.SetLabel("Comic.CID", comic.ComicID.ToString());
             SkinTheme.SetLabel("Comic.FaceExt", comic.FaceExt);
             SkinTheme.SetLabel("Comic.CategoryUrl", "Cartoon/" + new Velvara.Data.Category().GetModel(comic.CategoryID).SaveName);
-            SkinTheme.SetLabel("Comic.CategoryName", new Velvara.Data.Category().GetModel(comic.CategoryID).CategoryName);
+            SkinTheme.SetLabel("Comic.CategoryName", Fetch.HtmlEncode(new Velvara.Data.Category().GetModel(comic.CategoryID).CategoryName));
             // The OtherName section is shown only when an alternative name exists.
             SkinTheme.SetElect("Comic.OtherName", !string.IsNullOrEmpty(comic.OtherName));
             SkinTheme.SetLabel("Comic.OtherName", comic.OtherName);

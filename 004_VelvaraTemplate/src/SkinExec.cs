@@ -98,10 +98,10 @@ namespace Velvara.Template
                             break;
                         case "ELSE":
                             // ELSE closes the open IF and opens a sibling condition on the negated
-                            // name, e.g. IF Logged becomes !Logged; the ELSE block still needs its
-                            // own closing tag.
+                            // name, e.g. IF Logged becomes !Logged and IF !Logged becomes Logged; the
+                            // ELSE block still needs its own closing tag.
                             if (!(currTree.Content is ConSkinNode)) throw new Exception("无效的 ELSE 模块");
-                            string elseVal = string.Format("!{0}", currTree.Content.Value);
+                            string elseVal = currTree.Content.Value.StartsWith("!") ? currTree.Content.Value.Substring(1) : string.Format("!{0}", currTree.Content.Value);
                             currTree = currTree.Parent;//ELSE IF 无法处理
                             currTree = currTree.AddChild(new ConSkinNode(elseVal));
                             break;

@@ -58,13 +58,18 @@ namespace Velvara.Template
         /// </summary>
         public static string RunParse(string strFileName)
         {
-            // Values set by the page are cleared after rendering so that they never leak into the
-            // next page; parsed trees are kept.
-            string strOut = RunParse(GetSkinTree(strFileName), null, strFileName);
-            _LabelCache.Clear();
-            _BlockCache.Clear();
-            _ElectCache.Clear();
-            return strOut;
+            // Values set by the page are cleared after rendering, even when it fails, so that they
+            // never leak into the next page; parsed trees are kept.
+            try
+            {
+                return RunParse(GetSkinTree(strFileName), null, strFileName);
+            }
+            finally
+            {
+                _LabelCache.Clear();
+                _BlockCache.Clear();
+                _ElectCache.Clear();
+            }
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Velvara.WebService
             foreach (var item in listCategory)
             {
                 SkinTheme.SetLabel(string.Format("CategoryList.SaveName_{0}",tmpCategory),item.SaveName);
-                SkinTheme.SetLabel(string.Format("CategoryList.Name_{0}", tmpCategory), item.CategoryName);
+                SkinTheme.SetLabel(string.Format("CategoryList.Name_{0}", tmpCategory), Fetch.HtmlEncode(item.CategoryName));
                 tmpCategory++;
             }
             SkinTheme.SetLabel("Common.Ext",SiteLoad.Scheme.Ext);

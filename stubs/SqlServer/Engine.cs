@@ -115,7 +115,7 @@ sealed class Engine : IDisposable
     }
 
     // Only what SQLite reads differently: SELECT TOP n, 'True'/'False' against bit columns, IDENTITY primary keys, (max) lengths,
-    // master..sysdatabases; and n(var)char(n) columns get a length check, as SQL Server refuses longer values.
+    // SCOPE_IDENTITY(), master..sysdatabases; and n(var)char(n) columns get a length check, as SQL Server refuses longer values.
     string Translate(List<Tok> t, List<int> sig, Func<int, string> Up, out bool sysdatabases)
     {
         var o = t.Select(x => x.Text).ToArray();
@@ -142,6 +142,8 @@ sealed class Engine : IDisposable
                 o[sig[k]] = v == "true" ? "1" : "0";
             if (Up(k) == "MAX" && Up(k - 1) == "(" && Up(k + 1) == ")" && (Up(k - 2).EndsWith("CHAR") || Up(k - 2).EndsWith("BINARY")))
                 o[sig[k]] = "2147483647"; // nvarchar(max): SQLite wants a number there
+            if (Up(k) == "SCOPE_IDENTITY" && Up(k + 1) == "(")
+                o[sig[k]] = "last_insert_rowid"; // the connection's last IDENTITY value, as a batch reads it after its INSERT
             if (tok.Kind is K.Ident or K.Word && Unquote(tok).Equals("sysdatabases", StringComparison.OrdinalIgnoreCase))
             {
                 for (int j = k; Up(j - 1) == ".";)

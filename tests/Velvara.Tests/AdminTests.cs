@@ -25,12 +25,14 @@ namespace Velvara.Tests
             var client = site.Client(jar);
             var image = client.GetAsync("Service.ashx?Action=ValiCode").Result;
             Assert.Equal("image/gif", image.Content.Headers.ContentType.MediaType);
-            Assert.Equal("1", site.SignIn(client, jar, code: "WRONG"));
-            Assert.Equal("2", site.SignIn(client, jar, pass: "wrong"));
+            Assert.Equal("1", site.SignIn(client, code: "WRONG"));
+            Assert.Equal("1", site.Admin(new { Module = "Login", Action = "Check", username = "admin", password = "secret", code = jar["VelvaraComic_Code"] }, client));
+            Assert.Equal("1", site.Admin(new { Module = "Login", Action = "Check", username = "admin", password = "secret", code = "" }, site.Client(new CookieJar())));
+            Assert.Equal("2", site.SignIn(client, pass: "wrong"));
             foreach (var module in new[] { "IsLogin", "Head", "Menu", "Main", "Index", "Config", "Note", "Category", "Comic", "Volume", "Chapter", "Link" })
                 Assert.Equal("0", site.Admin(new { Module = module, CID = 1, VID = 1 }, client));
 
-            Assert.Equal("0", site.SignIn(client, jar));
+            Assert.Equal("0", site.SignIn(client));
             Assert.Equal("1", site.Admin(new { Module = "IsLogin" }, client));
             site.Admin(new { Module = "Login", Action = "Logout" }, client);
             Assert.Equal("0", site.Admin(new { Module = "IsLogin" }, client));
@@ -69,10 +71,10 @@ namespace Velvara.Tests
 
             Assert.Equal("1", site.Admin(settings with { LoginName = "admin", UserName = "站长", Email = "a@example.com", LoginPass = "newpass" }));
             Assert.Equal("0", site.Admin(new { Module = "IsLogin" }));
-            Assert.Equal("2", site.SignIn(site.Http, site.Cookies));
-            Assert.Equal("0", site.SignIn(site.Http, site.Cookies, pass: "newpass"));
+            Assert.Equal("2", site.SignIn(site.Http));
+            Assert.Equal("0", site.SignIn(site.Http, pass: "newpass"));
             Assert.Equal("1", site.Admin(settings with { LoginName = "admin", UserName = "站长", Email = "a@example.com", LoginPass = "secret" }));
-            Assert.Equal("0", site.SignIn(site.Http, site.Cookies));
+            Assert.Equal("0", site.SignIn(site.Http));
         }
 
         [Fact]
@@ -116,6 +118,15 @@ namespace Velvara.Tests
             Assert.False(Directory.Exists(Web("Cartoon/LS")));
             Assert.DoesNotContain(">临时<", site.Admin(new { Module = "Category" }));
             Assert.DoesNotContain(">临时漫画<", site.Admin(new { Module = "Comic" }));
+
+            Assert.Equal("1", site.Admin(new { Module = "Category", Action = "Add", Name = "<漫画>", Save = "Mark", Key = "a&b", Des = "\"引号\"" }));
+            var list = site.Admin(new { Module = "Category" });
+            Assert.Contains("<td align=\"left\">a&amp;b</td>", list);
+            int marked = (int)Requests.Id(list, "4", "&lt;漫画&gt;");
+            var form = site.Admin(new { Module = "Category", Action = "Edit", ID = marked });
+            Assert.Contains("value=\"&lt;漫画&gt;\"", form);
+            Assert.Contains(">&quot;引号&quot;</textarea>", form);
+            Assert.Equal("1", site.Admin(new { Module = "Category", Action = "Del", ID = marked }));
         }
 
         [Fact]
@@ -126,6 +137,8 @@ namespace Velvara.Tests
             long id = site.AddComic("封面漫画", category, accept: false);
             string tid = Math.Ceiling(id / 1000.0).ToString();
             Assert.True(File.Exists(Web($"Files/Face/{tid}/{id}.png")));
+            Assert.Equal("1", site.Admin(new { Module = "Comic", Action = "Add", ComicName = "无封面漫画", CategoryID = category, Author = "", OtherName = "", State = 0, Tag = "", Intro = "", Language = 0, Color = 0, Face = "" }));
+            Assert.Contains(">无封面漫画<", site.Admin(new { Module = "Comic" }));
 
             string jpeg = site.Upload("Mod=Face", ("new.jpg", Requests.Jpeg));
             Assert.Equal("1", site.Admin(new { Module = "Comic", Action = "Edit", ID = id, ComicName = "封面漫画", CategoryID = category, Author = "新作者", OtherName = "别名", State = 2, Tag = "", Intro = "", Language = 1, Color = 1, Face = jpeg }));
@@ -203,6 +216,13 @@ namespace Velvara.Tests
             site.Upload($"Mod=Chapter&CID={comic}&VID={volume}", ("04.png", Requests.Png), ("05.png", Requests.Png), ("06.png", Requests.Png), ("07.png", Requests.Png));
             Assert.Equal(5, site.Chapters(volume).Length);
             Assert.Single(site.Chapters(volume, 2));
+            Assert.Equal(6, site.Chapters(volume).Concat(site.Chapters(volume, 2)).Distinct().Count());
+
+            var anonymous = site.Client(new CookieJar());
+            Assert.Equal("101", site.Upload(anonymous, "Mod=Face", ("face.png", Requests.Png)));
+            Assert.Equal("101", site.Upload(anonymous, $"Mod=Chapter&CID={comic}&VID={volume}", ("08.png", Requests.Png)));
+            Assert.Equal("101", site.Upload(anonymous, $"Mod=ChapterEdit&VID={volume}", ("09.png", Requests.Png)));
+            Assert.Single(site.Chapters(volume, 2));
         }
 
         [Fact]
@@ -221,6 +241,14 @@ namespace Velvara.Tests
             int other = (int)Requests.Id(site.Admin(new { Module = "Link" }), "9", "友站二");
             Assert.Equal("1", site.Admin(new { Module = "Link", Action = "Del", ID = other }));
             Assert.DoesNotContain(">友站二<", site.Admin(new { Module = "Link" }));
+
+            Assert.Equal("1", site.Admin(new { Module = "Link", Action = "Add", LinkName = "<友站三>", LinkUrl = "http://three.example/?a=1&b=\"2\"" }));
+            var list = site.Admin(new { Module = "Link" });
+            Assert.Contains("<a href=\"http://three.example/?a=1&amp;b=&quot;2&quot;\" target=\"_blank\">", list);
+            var form = site.Admin(new { Module = "Link", Action = "Edit", ID = Requests.Id(list, "9", "&lt;友站三&gt;") });
+            Assert.Contains("value=\"&lt;友站三&gt;\"", form);
+            Assert.Contains("value=\"http://three.example/?a=1&amp;b=&quot;2&quot;\"", form);
+            Assert.Equal("1", site.Admin(new { Module = "Link", Action = "Del", ID = Requests.Id(list, "9", "&lt;友站三&gt;") }));
         }
     }
 }

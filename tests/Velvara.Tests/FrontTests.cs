@@ -42,6 +42,7 @@ namespace Velvara.Tests
             for (int i = 0; i < 16; i++)
                 Assert.Equal("1", site.Admin(new { Module = "Note", Action = "Add", Title = "前台公告" + i.ToString("00"), Content = "<p>公告正文" + i + "</p>", Url = i == 15 ? "http://news.example/" : "", IsTop = i == 15 ? "1" : "0" }));
             Assert.Equal("1", site.Admin(new { Module = "Link", Action = "Add", LinkName = "前台友站", LinkUrl = "http://friend.example/" }));
+            Assert.Equal("1", site.Admin(new { Module = "Link", Action = "Add", LinkName = "搜索友站", LinkUrl = "http://search.example/?q=\"漫画\"" }));
             Assert.Equal("1", site.Admin(new { Module = "Config", Action = "Clear" }));
             for (int i = 0; i < 3; i++) site.Get("Default.aspx?Action=Click&ID=" + d.OnePiece);
             Assert.Equal("1", site.Admin(new { Module = "Category", Action = "Make", ID = d.Category, makeC = "1", makeV = "1" }));
@@ -77,6 +78,7 @@ namespace Velvara.Tests
             Assert.Matches($"id=\"LastUpdateList\"[\\s\\S]*>100分</a>", home);
             Assert.Contains($"/Files/Face/{Tid(data.OnePiece)}/{data.OnePiece}.png\" alt=\"海贼王\"", home);
             Assert.Contains("<a href=\"http://friend.example/\" target=\"_blank\">前台友站</a>", home);
+            Assert.Contains("<a href=\"http://search.example/?q=&quot;漫画&quot;\" target=\"_blank\">搜索友站</a>", home);
         }
 
         [Fact]
@@ -159,6 +161,8 @@ namespace Velvara.Tests
             int before = visits();
             Assert.Equal("var click=0;", site.Get("Default.aspx?Action=Click&ID=" + data.Naruto));
             Assert.Equal(before + 1, visits());
+            Task.WaitAll(Enumerable.Range(0, 20).Select(i => site.Client(new CookieJar()).GetStringAsync("Default.aspx?Action=Click&ID=" + data.Naruto)).ToArray()); // twenty visitors at once
+            Assert.Equal(before + 21, visits());
         }
 
         [Fact]

@@ -14,12 +14,12 @@ namespace Velvara.Tests
             Assert.Contains("chkAgree", license.GetProperty("Info").GetString());
             Assert.Equal(0, Site.Json(site.Get("Installer/Script/Setup.ashx?Action=CheckRun")).GetProperty("State").GetInt32());
 
-            var end = site.Install("WizardDb");
+            var end = site.Install("WizardDb", dbpass: "p;w");
             Assert.Equal("安装成功完成!", end.GetProperty("Title").GetString());
             Assert.Contains("WizardDb", File.ReadAllText(Path.Combine(site.RunDir, "web", "Web.Config")));
             Assert.False(Directory.Exists(Path.Combine(site.RunDir, "web", "Installer")));
             Assert.Contains("首页静态文件并不存在", site.Get("Default.aspx"));
-            Assert.Equal("0", site.SignIn(site.Http, site.Cookies));
+            Assert.Equal("0", site.SignIn(site.Http));
             Assert.Equal("1", site.Admin(new { Module = "IsLogin" }));
         }
 
@@ -35,7 +35,7 @@ namespace Velvara.Tests
 
             var end = site.Install("Existing", newDb: false);
             Assert.Equal("安装成功完成!", end.GetProperty("Title").GetString());
-            Assert.Equal("0", site.SignIn(site.Http, site.Cookies));
+            Assert.Equal("0", site.SignIn(site.Http));
         }
 
         [Fact]
@@ -50,6 +50,14 @@ namespace Velvara.Tests
             var again = Site.Json(site.Post("Installer/Script/Setup.ashx?Action=Import", db));
             Assert.Equal(1, again.GetProperty("State").GetInt32());
             Assert.StartsWith("创建数据库出错: ", again.GetProperty("Msg").GetString());
+
+            var missing = new { db.dbhost, db.dbuser, db.dbpass, dbname = "Missing", NewDB = "No" };
+            var clear = Site.Json(site.Post("Installer/Script/Setup.ashx?Action=Import", missing));
+            Assert.Equal(1, clear.GetProperty("State").GetInt32());
+            Assert.StartsWith("清空数据库出错: ", clear.GetProperty("Msg").GetString());
+            var end = Site.Json(site.Post("Installer/Script/Setup.ashx?Action=End", new { missing.dbhost, missing.dbuser, missing.dbpass, missing.dbname, loginname = "admin", username = "站长", userpass = "secret", email = "" }));
+            Assert.Equal(1, end.GetProperty("State").GetInt32());
+            Assert.True(File.Exists(Path.Combine(site.RunDir, "web", "Installer", "Index.htm")));
         }
 
         [Fact]

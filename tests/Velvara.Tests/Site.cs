@@ -66,10 +66,15 @@ namespace Velvara.Tests
 
         public string Upload(string query, params (string Name, byte[] Data)[] files)
         {
+            return Upload(Http, query, files);
+        }
+
+        public string Upload(HttpClient client, string query, params (string Name, byte[] Data)[] files)
+        {
             var content = new MultipartFormDataContent();
             int i = 0;
             foreach (var file in files) content.Add(new ByteArrayContent(file.Data), "file" + i++, file.Name);
-            return Http.PostAsync("Service.ashx?Action=FileUpload&" + query, content).Result.Content.ReadAsStringAsync().Result;
+            return client.PostAsync("Service.ashx?Action=FileUpload&" + query, content).Result.Content.ReadAsStringAsync().Result;
         }
 
         public static JsonElement Json(string text)
@@ -78,9 +83,9 @@ namespace Velvara.Tests
         }
 
         /// <summary>The wizard's requests in order, as Installer/Script/Setup.js sends them.</summary>
-        public JsonElement Install(string dbname, bool newDb = true, string pass = "secret")
+        public JsonElement Install(string dbname, bool newDb = true, string pass = "secret", string dbpass = "x")
         {
-            var db = new { dbhost = "127.0.0.1," + SqlPort, dbuser = "sa", dbpass = "x" };
+            var db = new { dbhost = "127.0.0.1," + SqlPort, dbuser = "sa", dbpass };
             foreach (var step in new[] { "Index", "License", "CheckRun", "Connect" })
                 Json(Post("Installer/Script/Setup.ashx?Action=" + step, new { }));
             Json(Post("Installer/Script/Setup.ashx?Action=SelectDB", db));
@@ -92,12 +97,16 @@ namespace Velvara.Tests
             return end;
         }
 
-        /// <summary>Signs in as the console does: captcha image, then Login Check with the code it set.</summary>
-        public string SignIn(HttpClient client, CookieJar cookies, string user = "admin", string pass = "secret", string code = null)
+        /// <summary>Signs in as the console's user does: reads the captcha image, then Login Check with its code.</summary>
+        public string SignIn(HttpClient client, string user = "admin", string pass = "secret", string code = null)
         {
-            client.GetByteArrayAsync("Service.ashx?Action=ValiCode").Wait();
-            code ??= cookies["VelvaraComic_Code"];
-            return Admin(new { Module = "Login", Action = "Check", username = user, password = pass, code }, client);
+            for (int i = 0; ; i++)
+            {
+                string read = Captcha.Read(client.GetByteArrayAsync("Service.ashx?Action=ValiCode").Result);
+                string answer = Admin(new { Module = "Login", Action = "Check", username = user, password = pass, code = code ?? read }, client);
+                // a last character cut off at the image's edge can be misread: the user asks for another image
+                if (answer != "1" || code != null || i == 9) return answer;
+            }
         }
 
         public static int Count(string text, string pattern)
@@ -110,6 +119,41 @@ namespace Velvara.Tests
             process.Kill(true);
             process.WaitForExit();
             Directory.Delete(RunDir, true);
+        }
+    }
+
+    /// <summary>The captcha image's code, read by Captcha/Reader.cs under Mono (built once per test run).</summary>
+    public static class Captcha
+    {
+        private static readonly Lazy<string> Reader = new Lazy<string>(() =>
+        {
+            string exe = Path.Combine(Directory.CreateTempSubdirectory("velvara-captcha").FullName, "Reader.exe");
+            Run("mcs", "-r:System.Drawing", "-out:" + exe, Path.Combine(Site.Root, "tests", "Velvara.Tests", "Captcha", "Reader.cs"));
+            return exe;
+        });
+
+        public static string Read(byte[] gif)
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, gif);
+            try
+            {
+                return Run("mono", Reader.Value, file).Trim();
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        private static string Run(string program, params string[] arguments)
+        {
+            var start = new ProcessStartInfo(program) { RedirectStandardOutput = true, UseShellExecute = false };
+            foreach (var argument in arguments) start.ArgumentList.Add(argument);
+            using var process = Process.Start(start);
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return output;
         }
     }
 
@@ -143,7 +187,7 @@ namespace Velvara.Tests
         public InstalledSite()
         {
             Install("VelvaraComic");
-            SignIn(Http, Cookies);
+            SignIn(Http);
         }
     }
 

@@ -43,7 +43,7 @@ namespace Velvara.WebService.Admin
                                 chapter.ImgPath = ImgPath;
                             }
                             chapter.OrderID = !String.IsNullOrEmpty(OrderID) ? Fetch.ToInt(OrderID) : 0;
-                            if (new Data.Chapter().Update(chapter))
+                            if (chapter.ChapterID > 0 && new Data.Chapter().Update(chapter))
                             {
                                 if (!String.IsNullOrEmpty(ImgPath) && ImgPath != "undefined")
                                 {

@@ -41,7 +41,7 @@ namespace Velvara.WebService.Admin
                         List<Model.Category> listCategory = new Data.Category().GetList();
                         foreach (var item in listCategory)
                         {
-                            sb.Append("<option value=\"" + item.CategoryID + "\">" + item.CategoryName + "</option>");
+                            sb.Append("<option value=\"" + item.CategoryID + "\">" + Fetch.HtmlEncode(item.CategoryName) + "</option>");
                         }
                         sb.Append("</select></dt></dl>");
                         sb.Append("<dl><dd>漫画作者</dd><dt><input type=\"text\" class=\"txt\" id=\"author\" /></dt></dl>");
@@ -64,7 +64,7 @@ namespace Velvara.WebService.Admin
                         model.ComicName = strComicName;
                         model.Initial = Convert.ToChar(Factory.GetCharSpellCode(strComicName));
                         string strExt = System.IO.Path.GetExtension(strFace);
-                        model.FaceExt = strExt.Substring(1, strExt.Length - 1);
+                        model.FaceExt = strExt.TrimStart('.');
                         model.Intro = strIntro;
                         model.IsCheck = false;
                         model.JoinTime = DateTime.Now;
@@ -74,7 +74,7 @@ namespace Velvara.WebService.Admin
                         model.State = Fetch.ToInt(strState);
                         model.Tag = strTag;
                         long Result = new Comic().Add(model);
-                        Fso.MoveFile(strFace, SiteLoad.Scheme.SaveFace + "/" + Math.Ceiling(Convert.ToDouble(Result) / 1000) + "/" + Result + "." + model.FaceExt);
+                        if (Result > 0 && IsFace(strFace)) Fso.MoveFile(strFace, SiteLoad.Scheme.SaveFace + "/" + Math.Ceiling(Convert.ToDouble(Result) / 1000) + "/" + Result + "." + model.FaceExt);
                         if (Result > 0)
                         {
                             Response.Write("1");
@@ -101,11 +101,11 @@ namespace Velvara.WebService.Admin
                             {
                                 if (item.CategoryID == model.CategoryID)
                                 {
-                                    sb.Append("<option value=\"" + item.CategoryID + "\" selected=\"selected\">" + item.CategoryName + "</option>");
+                                    sb.Append("<option value=\"" + item.CategoryID + "\" selected=\"selected\">" + Fetch.HtmlEncode(item.CategoryName) + "</option>");
                                 }
                                 else
                                 {
-                                    sb.Append("<option value=\"" + item.CategoryID + "\">" + item.CategoryName + "</option>");
+                                    sb.Append("<option value=\"" + item.CategoryID + "\">" + Fetch.HtmlEncode(item.CategoryName) + "</option>");
                                 }
                             }
                             sb.Append("</select></dt></dl>");
@@ -127,7 +127,7 @@ namespace Velvara.WebService.Admin
                             model.CategoryID = Fetch.ToInt(strCategoryID);
                             model.Color = Fetch.ToInt(strColor);
                             model.ComicName = strComicName;
-                            if (!string.IsNullOrEmpty(strFace) && strFace!="undefined")
+                            if (!string.IsNullOrEmpty(strFace) && strFace!="undefined" && IsFace(strFace))
                             {
                                 Fso.DeleteFile(SiteLoad.Scheme.SaveFace + "/" + Math.Ceiling(Convert.ToDouble(model.ComicID) / 1000) + "/" + model.ComicID + "." + model.FaceExt);
                                 string strExt = System.IO.Path.GetExtension(strFace);
@@ -242,7 +242,7 @@ namespace Velvara.WebService.Admin
                     foreach (var item in listComic)
                     {
                         str.Append("<tr><td align=\"center\"><a href=\"javascript:$.Run(5,2," + item.ComicID + "," + P + ")\">" + item.ComicName + "</a></td>");
-                        str.Append("<td align=\"center\">" + new Data.Category().GetModel(item.CategoryID).CategoryName + "</td>");
+                        str.Append("<td align=\"center\">" + Fetch.HtmlEncode(new Data.Category().GetModel(item.CategoryID).CategoryName) + "</td>");
                         str.Append("<td align=\"center\">" + item.Author + "</td>");
                         str.Append("<td align=\"center\">" + new Data.Comic().GetState(item.State) + "</td>");
                         str.Append("<td align=\"center\">" + new Data.Volume().GetLastVolume(item.ComicID).VolumeName + "</td>");
@@ -254,6 +254,22 @@ namespace Velvara.WebService.Admin
                     str.Append("<div class=\"more\">" + Factory.GetPager(13, P, new Comic().GetCount(),"javascript:$.Run(5,0,<{Page}>)") + "</div>");
                     Response.Write(str.ToString());
                     break;
+            }
+        }
+
+        /// <summary>
+        /// 封面是否为上传到封面目录中的文件
+        /// </summary>
+        private static bool IsFace(string path)
+        {
+            try
+            {
+                string folder = System.IO.Path.GetFullPath(Factory.MapPath(SiteLoad.Scheme.SaveFace)).TrimEnd('\\', '/');
+                return string.Equals(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(Factory.MapPath(path))), folder, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception)
+            {
+                return false;
             }
         }
     }

@@ -46,9 +46,9 @@ namespace Velvara.WebService.Admin
                         {
                             StringBuilder html = new StringBuilder();
                             html.Append("<fieldset class=\"note\"><dl><dd>网站名称</dd>");
-                            html.Append("<dt><input id=\"linkname\" type=\"text\" class=\"txt\" value=\"" + link.LinkName + "\" /></dt></dl>");
+                            html.Append("<dt><input id=\"linkname\" type=\"text\" class=\"txt\" value=\"" + Fetch.HtmlEncode(link.LinkName) + "\" /></dt></dl>");
                             html.Append("<dl><dd>网站地址</dd>");
-                            html.Append("<dt><input id=\"linkurl\" type=\"text\" class=\"txt\" value=\"" + link.LinkUrl + "\" /></dt></dl>");
+                            html.Append("<dt><input id=\"linkurl\" type=\"text\" class=\"txt\" value=\"" + Fetch.HtmlEncode(link.LinkUrl) + "\" /></dt></dl>");
                             html.Append("</fieldset><div id=\"ErrShow\" style=\"color:red\"></div><div class=\"SubButton\"><input type=\"button\" id=\"Submit\" value=\"修改链接\" class=\"button\"/></div>");
                             Response.Write(html.ToString());
                         }
@@ -89,8 +89,8 @@ namespace Velvara.WebService.Admin
                     foreach(Link link in list)
                     {
                         htm.Append("<tr>");
-                        htm.AppendFormat("<td align=\"center\"><a href=\"javascript:$.Run(9,2,{0})\">{1}</a></td>", link.LinkID, link.LinkName);
-                        htm.AppendFormat("<td align=\"center\"><a href=\"{0}\" target=\"_blank\">{0}</a></td>", link.LinkUrl);
+                        htm.AppendFormat("<td align=\"center\"><a href=\"javascript:$.Run(9,2,{0})\">{1}</a></td>", link.LinkID, Fetch.HtmlEncode(link.LinkName));
+                        htm.AppendFormat("<td align=\"center\"><a href=\"{0}\" target=\"_blank\">{0}</a></td>", Fetch.HtmlEncode(link.LinkUrl));
                         htm.AppendFormat("<td align=\"center\"><img border=\"0\" height=\"16\" width=\"16\" src=\"Images/Admin/{0}.png\" alt=\"{1}\" style=\"cursor:pointer\" onclick=\"$.Run(9,{3},{2})\" />&nbsp;<img src=\"Images/Admin/del.gif\" border=\"0\" width=\"16\" height=\"16\" alt=\"删除链接\" onclick=\"$.Run(9,3,{2})\" style=\"cursor:pointer\" /></td>", (link.IsCheck == true) ? "canel" : "accept", (link.IsCheck == true) ? "隐藏" : "显示", link.LinkID,(link.IsCheck == true) ? 5 : 4);
                         htm.Append("</tr>");
                     }

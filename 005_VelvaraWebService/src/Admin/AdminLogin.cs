@@ -22,7 +22,7 @@ namespace Velvara.WebService.Admin
                     String Password = Factory.Request("password");
                     String Code = Factory.Request("code");
                     String Vcode = SiteLoad.Code;
-                    if (Vcode != Code)
+                    if (string.IsNullOrEmpty(Vcode) || Vcode != Code)
                     {
                         Response.Write("1");
                         Response.End();

@@ -62,10 +62,10 @@ namespace Velvara.WebService.Admin
                             Velvara.Model.Category Model = new Data.Category().GetModel(Fetch.ToInt(ID));
                             StringBuilder Str = new StringBuilder();
                             Str.Append("<fieldset class=\"note\"><dl><dd>分类名称</dd>");
-                            Str.Append("<dt><input id=\"name\" type=\"text\" class=\"txt\" value=\"" + Model.CategoryName + "\" /></dt></dl>");
-                            Str.Append("<dl><dd>保存目录</dd><dt><input type=\"text\" id=\"save\" class=\"txt\" value=\"" + Model.SaveName + "\" /></dt></dl>");
-                            Str.Append("<dl><dd>Meta 关键字</dd><dt><textarea id=\"key\" cols=\"50\" rows=\"5\">" + Model.SeoKey + "</textarea></dt></dl>");
-                            Str.Append("<dl><dd>Meta 描述</dd><dt><textarea id=\"des\" cols=\"50\" rows=\"5\">" + Model.SeoDes + "</textarea></dt></dl>");
+                            Str.Append("<dt><input id=\"name\" type=\"text\" class=\"txt\" value=\"" + Fetch.HtmlEncode(Model.CategoryName) + "\" /></dt></dl>");
+                            Str.Append("<dl><dd>保存目录</dd><dt><input type=\"text\" id=\"save\" class=\"txt\" value=\"" + Fetch.HtmlEncode(Model.SaveName) + "\" /></dt></dl>");
+                            Str.Append("<dl><dd>Meta 关键字</dd><dt><textarea id=\"key\" cols=\"50\" rows=\"5\">" + Fetch.HtmlEncode(Model.SeoKey) + "</textarea></dt></dl>");
+                            Str.Append("<dl><dd>Meta 描述</dd><dt><textarea id=\"des\" cols=\"50\" rows=\"5\">" + Fetch.HtmlEncode(Model.SeoDes) + "</textarea></dt></dl>");
                             Str.Append("</fieldset><div id=\"ErrShow\" style=\"color:red\"></div><div class=\"SubButton\"><input type=\"button\" id=\"Submit\" value=\"修改分类\" class=\"button\"/></div>");
                             Response.Write(Str.ToString());
                         }
@@ -157,10 +157,10 @@ namespace Velvara.WebService.Admin
                     List<Velvara.Model.Category> recordData = new Data.Category().GetList();
                     foreach (Velvara.Model.Category d in recordData)
                     {
-                        ClassList.Append("<tr><td align=\"center\"><a href=\"javascript:$.Run(4,2,"+d.CategoryID+")\">" + d.CategoryName + "</a></td>");
-                        ClassList.Append("<td align=\"center\">" + d.SaveName + "</td>");
-                        ClassList.Append("<td align=\"left\">" + d.SeoKey + "</td>");
-                        ClassList.Append("<td align=\"left\">" + d.SeoDes + "</td>");
+                        ClassList.Append("<tr><td align=\"center\"><a href=\"javascript:$.Run(4,2,"+d.CategoryID+")\">" + Fetch.HtmlEncode(d.CategoryName) + "</a></td>");
+                        ClassList.Append("<td align=\"center\">" + Fetch.HtmlEncode(d.SaveName) + "</td>");
+                        ClassList.Append("<td align=\"left\">" + Fetch.HtmlEncode(d.SeoKey) + "</td>");
+                        ClassList.Append("<td align=\"left\">" + Fetch.HtmlEncode(d.SeoDes) + "</td>");
                         ClassList.Append("<td align=\"center\"><img border=\"0\" src=\"Images/Admin/make.png\" alt=\"生成分类HTML\" width=\"16\" height=\"16\" onclick=\"$.Run(4,4,"+d.CategoryID.ToString()+")\" style=\"cursor:pointer\" />&nbsp;<img border=\"0\" src=\"Images/Admin/del.gif\" alt=\"删除分类\" width=\"16\" height=\"16\" onclick=\"$.Run(4,3,"+d.CategoryID.ToString()+")\" style=\"cursor:pointer\" /></td></tr>");
                     }
                     ClassList.Append("</table><br /><div id=\"ShowMsg\" style=\"color:red\"></div>");

@@ -77,7 +77,11 @@ namespace Velvara.WebService.Service
                 case "Face"://个人资料头像
                     string FileMsg = "#JN&UF*#$Y@&*#";
                     string Path2 = string.Empty;
-                    if (Files1 == null)
+                    if (SiteLoad.Admin.AdminID <= 0)
+                    {
+                        FileMsg = "101";//您尚未登录
+                    }
+                    else if (Files1 == null)
                     {
                         FileMsg = "102";//文件未上传
                     }
@@ -106,7 +110,11 @@ namespace Velvara.WebService.Service
                 case "Chapter"://漫画图片上传
                     string MsgShow = "#JN&UF*#$Y@&*#";
                     string MsgShow1 = string.Empty;
-                    if (!string.IsNullOrEmpty(Folder) && !string.IsNullOrEmpty(Volume))
+                    if (SiteLoad.Admin.AdminID <= 0)
+                    {
+                        MsgShow = "101";//您尚未登录
+                    }
+                    else if (!string.IsNullOrEmpty(Folder) && !string.IsNullOrEmpty(Volume))
                     {
                         try
                         {
@@ -143,7 +151,7 @@ namespace Velvara.WebService.Service
                             {
                                 Directory.CreateDirectory(AbsPath);
                             }
-                            string FileName = DateTime.Now.ToString("yyMM") + "_" + Fetch.ToMd5(DateTime.Now.Year + "" + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + DateTime.Now.Millisecond) + System.IO.Path.GetExtension(PostedFiles.FileName);
+                            string FileName = DateTime.Now.ToString("yyMM") + "_" + Fetch.ToMd5(DateTime.Now.Year + "" + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + DateTime.Now.Millisecond + "_" + i) + System.IO.Path.GetExtension(PostedFiles.FileName);
 
                             PostedFiles.SaveAs(System.IO.Path.Combine(AbsPath, FileName));
 
@@ -154,12 +162,13 @@ namespace Velvara.WebService.Service
 
                             if (DataBase.Add(Model))
                             {
-                                MsgShow1 = PostedFiles.FileName + "上传成功<br />";
+                                MsgShow1 += PostedFiles.FileName + "上传成功<br />";
                             }
                         }
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            MsgShow += ex.Message;
                         }
                     }
                     Response.Write(MsgShow == "#JN&UF*#$Y@&*#" ? MsgShow1 : MsgShow);
@@ -170,7 +179,11 @@ namespace Velvara.WebService.Service
                     if (!string.IsNullOrEmpty(Volume))
                     {
                         string TopID = new Velvara.Data.Volume().GetModel(Fetch.ToLong(Volume)).ComicID.ToString();
-                        if (Files1 == null)
+                        if (SiteLoad.Admin.AdminID <= 0)
+                        {
+                            MsgShow2 = "101";//您尚未登录
+                        }
+                        else if (Files1 == null)
                         {
                             MsgShow2 += Files1.FileName + "文件为空";
                         }

@@ -21,14 +21,13 @@ namespace Velvara.WebService.Service
             {
                 random.GetBytes(buffer);
                 number = BitConverter.ToInt32(buffer, 0) & int.MaxValue;
-                if (number % 2 == 0)
+                if (number / 2 % 2 == 0)
                     code = (char)('0' + (char)(number % 10));
                 else
                     code = (char)('A' + (char)(number % 26));
                 checkCode += code.ToString();
             }
-            HttpCookie httpCookie = new HttpCookie(SiteLoad.Cookie + "_Code", checkCode);
-            HttpContext.Current.Response.Cookies.Add(httpCookie);
+            SiteLoad.Code = checkCode;
             return checkCode;
         }
         public void OutWrite()
@@ -49,19 +48,19 @@ namespace Velvara.WebService.Service
                     int x2 = random.Next(image.Width);
                     int y1 = random.Next(image.Height);
                     int y2 = random.Next(image.Height);
-                    g.DrawLine(new Pen(Color.Silver), x1, x2, y1, y2);
+                    g.DrawLine(Pens.Silver, x1, y1, x2, y2);
                 }
-                Font font = new System.Drawing.Font("Arial", 13, (System.Drawing.FontStyle.Bold));
-                System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(0, 0, image.Width, image.Height),
-                    Color.Black, Color.Gray, 1.2f, true);
-                g.DrawString(checkCode, font, brush, 2, 2);
+                using (Font font = new System.Drawing.Font("Arial", 13, (System.Drawing.FontStyle.Bold)))
+                using (System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(0, 0, image.Width, image.Height),
+                    Color.Black, Color.Gray, 1.2f, true))
+                    g.DrawString(checkCode, font, brush, 2, 2);
                 for (int i = 0; i < 20; i++)
                 {
                     int x = random.Next(image.Width);
                     int y = random.Next(image.Height);
                     image.SetPixel(x, y, Color.FromArgb(139, 139, 139));
                 }
-                g.DrawRectangle(new Pen(Color.Silver), 0, 0, image.Width - 1, image.Height - 1);
+                g.DrawRectangle(Pens.Silver, 0, 0, image.Width - 1, image.Height - 1);
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
                 image.Save(ms, System.Drawing.Imaging.ImageFormat.Gif);
                 HttpContext.Current.Response.ClearContent();

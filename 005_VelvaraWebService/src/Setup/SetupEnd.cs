@@ -40,7 +40,7 @@ namespace Velvara.WebService.Setup
                 "'VelvaraComic', " +
                 "'" + Factory.CurrentUrl.Replace("/Installer/Script/Setup.ashx?Action=End", "").Replace("'", "''") + "', " +
                 "'Default')");
-            string strConn = string.Format("server={0};uid={1};pwd={2};database={3}", dbhost, dbuser, dbpass, dbname);
+            string strConn = new SqlConnectionStringBuilder { DataSource = dbhost, UserID = dbuser, Password = dbpass, InitialCatalog = dbname }.ConnectionString;
             SqlConnection conn = new SqlConnection(strConn);
             SqlCommand cmd = new SqlCommand();
             try
@@ -71,6 +71,7 @@ namespace Velvara.WebService.Setup
                 model.Add("Height", "30px");
                 model.Add("Button", "<input type=\"button\" id=\"close\" value=\"完成\" />");
                 Response.Write(new Json(model));
+                DelFile();
             }
             catch (Exception Ex)
             {
@@ -78,7 +79,11 @@ namespace Velvara.WebService.Setup
                 model.Add("Msg", "创建管理员帐号, 设置系统配置失败: " + Ex.Message.ToString());
                 Response.Write(new Json(model));
             }
-            DelFile();
+            finally
+            {
+                cmd.Dispose();
+                conn.Dispose();
+            }
         }
         private void EditConfig(string strConn)
         {

@@ -34,7 +34,7 @@ namespace Velvara.WebService.Setup
                 //建立新数据库
                 if (newdb == "Yes")
                 {
-                    conn = new SqlConnection(string.Format("server={0};uid={1};pwd={2}", dbhost, dbuser, dbpass));
+                    conn = new SqlConnection(new SqlConnectionStringBuilder { DataSource = dbhost, UserID = dbuser, Password = dbpass }.ConnectionString);
                     try
                     {
                         conn.Open();
@@ -48,6 +48,7 @@ namespace Velvara.WebService.Setup
                     }
                     catch (Exception Ex)
                     {
+                        conn.Dispose();
                         title_1 = "创建数据库出错: " + Ex.Message.ToString();
                         state = 1;
                         model.Add("Msg", title_1);
@@ -58,41 +59,61 @@ namespace Velvara.WebService.Setup
                 }
                 else
                 {
-                    conn = new SqlConnection(string.Format("server={0};uid={1};pwd={2};database={3}", dbhost, dbuser, dbpass, dbname));
-                    conn.Open();
-                    cmd.Connection = conn;
-                    cmd.CommandType = CommandType.Text;
-                    StreamReader Clear = new StreamReader(HttpContext.Current.Server.MapPath("~/Installer/Script/Clear.sql"), System.Text.Encoding.UTF8);
-                    string sql_Clear = string.Empty;
-                    string sqlStr_Clear = string.Empty;
-                    while (!Clear.EndOfStream)
+                    conn = new SqlConnection(new SqlConnectionStringBuilder { DataSource = dbhost, UserID = dbuser, Password = dbpass, InitialCatalog = dbname }.ConnectionString);
+                    StreamReader Clear = null;
+                    try
                     {
-                        sqlStr_Clear = Clear.ReadLine();
-                        if (sqlStr_Clear != "GO")
+                        conn.Open();
+                        cmd.Connection = conn;
+                        cmd.CommandType = CommandType.Text;
+                        Clear = new StreamReader(HttpContext.Current.Server.MapPath("~/Installer/Script/Clear.sql"), System.Text.Encoding.UTF8);
+                        string sql_Clear = string.Empty;
+                        string sqlStr_Clear = string.Empty;
+                        while (!Clear.EndOfStream)
                         {
-                            sql_Clear = sql_Clear + sqlStr_Clear + "\n";
-                        }
-                        else
-                        {
-                            cmd.CommandText = sql_Clear;
-                            cmd.ExecuteNonQuery();
-                            sql_Clear = string.Empty;
+                            sqlStr_Clear = Clear.ReadLine();
+                            if (sqlStr_Clear != "GO")
+                            {
+                                sql_Clear = sql_Clear + sqlStr_Clear + "\n";
+                            }
+                            else
+                            {
+                                cmd.CommandText = sql_Clear;
+                                cmd.ExecuteNonQuery();
+                                sql_Clear = string.Empty;
+                            }
                         }
                     }
-                    conn.Close();
-                    conn.Dispose();
-                    Clear.Close();
-                    Clear.Dispose();
+                    catch (Exception Ex)
+                    {
+                        title_1 = "清空数据库出错: " + Ex.Message.ToString();
+                        state = 1;
+                        model.Add("Msg", title_1);
+                        model.Add("State", state);
+                        Response.Write(new Json(model));
+                        return;
+                    }
+                    finally
+                    {
+                        conn.Close();
+                        conn.Dispose();
+                        if (Clear != null)
+                        {
+                            Clear.Close();
+                            Clear.Dispose();
+                        }
+                    }
                 }
 
                 //导入数据库脚本
-                conn = new SqlConnection(string.Format("server={0};uid={1};pwd={2};database={3}", dbhost, dbuser, dbpass, dbname));
+                conn = new SqlConnection(new SqlConnectionStringBuilder { DataSource = dbhost, UserID = dbuser, Password = dbpass, InitialCatalog = dbname }.ConnectionString);
+                StreamReader sql = null;
                 try
                 {
                     conn.Open();
                     cmd.Connection = conn;
                     cmd.CommandType = CommandType.Text;
-                    StreamReader sql = new StreamReader(HttpContext.Current.Server.MapPath("~/Installer/Script/Setup.sql"), System.Text.Encoding.UTF8);
+                    sql = new StreamReader(HttpContext.Current.Server.MapPath("~/Installer/Script/Setup.sql"), System.Text.Encoding.UTF8);
                     string sqlStr = string.Empty;
                     string sqlStr_1 = string.Empty;
                     while (!sql.EndOfStream)
@@ -121,6 +142,10 @@ namespace Velvara.WebService.Setup
                 {
                     conn.Close();
                     conn.Dispose();
+                    if (sql != null)
+                    {
+                        sql.Close();
+                    }
                 }
             }
             model.Add("Msg", title_1);

@@ -25,7 +25,7 @@ namespace Velvara.WebService.Setup
             if (string.IsNullOrEmpty(strHost)) strHost = "(local)";
             if (string.IsNullOrEmpty(strUser)) strUser = "sa";
 
-            string LinkSql = "server=" + strHost + ";uid=" + strUser + ";pwd=" + strPass;
+            string LinkSql = new SqlConnectionStringBuilder { DataSource = strHost, UserID = strUser, Password = strPass }.ConnectionString;
 
             DicModel["Title"] = "<p>选择数据库</p>";
             DicModel["Desc"] = "<p>选择您要将 Yom网络漫画管理系统 V1.0 Beta 安装到的数据库.</p>";

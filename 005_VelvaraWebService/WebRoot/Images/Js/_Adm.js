@@ -89,7 +89,7 @@
             if (file && file.length > 0) {
                 var mod = m == 5 ? { Mod: 'Face' } : { Mod: 'ChapterEdit', VID: data.VID };
                 upload(mod, file, function (path) {
-                    if (path == '' || path == '102' || path == '202' || path.charAt(0) == '#') { $('#ErrShow').html(path == '202' ? '文件类型不在允许范围!' : '文件上传失败! ' + Mark(path)); return; }
+                    if (path == '' || path == '101' || path == '102' || path == '202' || path.charAt(0) == '#') { $('#ErrShow').html(path == '202' ? '文件类型不在允许范围!' : '文件上传失败! ' + Mark(path)); return; }
                     send[m == 5 ? 'Face' : 'ImgPath'] = path;
                     post(send, Reply);
                 });
