@@ -159,7 +159,7 @@ namespace Velvara.Common
             HttpCookie objCookie = HttpContext.Current .Request.Cookies[Cookie + "_Admin"];
             if (objCookie != null)
             {
-                string adminID = UnprotectAdminID(objCookie.Values.Get("aID"));
+                string adminID = UnprotectCookie(objCookie.Values.Get("aID"), "AdminCookie");
                 int resulte = !string.IsNullOrEmpty(adminID) ? Fetch.ToInt (adminID) : 0;
                 if (resulte > 0)
                 {
@@ -176,22 +176,22 @@ namespace Velvara.Common
         {
             HttpCookie objCookie = new HttpCookie(Cookie + "_Admin");
             objCookie.Domain = CookieDomain;
-            objCookie.Values.Add("aID", ProtectAdminID(model.AdminID.ToString()));
+            objCookie.Values.Add("aID", ProtectCookie(model.AdminID.ToString(), "AdminCookie"));
             HttpContext.Current.Response.Cookies.Set(objCookie);
         }
-        private static string ProtectAdminID(string value)
+        private static string ProtectCookie(string value, string purpose)
         {
-            byte[] data = MachineKey.Protect(Encoding.UTF8.GetBytes(value), "AdminCookie");
+            byte[] data = MachineKey.Protect(Encoding.UTF8.GetBytes(value), purpose);
             return HttpServerUtility.UrlTokenEncode(data);
         }
-        private static string UnprotectAdminID(string value)
+        private static string UnprotectCookie(string value, string purpose)
         {
             if (string.IsNullOrEmpty(value)) return string.Empty;
             try
             {
                 byte[] raw = HttpServerUtility.UrlTokenDecode(value);
                 if (raw == null) return string.Empty;
-                byte[] data = MachineKey.Unprotect(raw, "AdminCookie");
+                byte[] data = MachineKey.Unprotect(raw, purpose);
                 return data == null ? string.Empty : Encoding.UTF8.GetString(data);
             }
             catch (System.Security.Cryptography.CryptographicException)
@@ -260,7 +260,7 @@ namespace Velvara.Common
                 {
                     objCookie.Values.Clear();
                 }
-                objCookie.Values.Add("Code", HttpServerUtility.UrlTokenEncode(MachineKey.Protect(Encoding.UTF8.GetBytes(value), "CodeCookie")));
+                objCookie.Values.Add("Code", ProtectCookie(value, "CodeCookie"));
                 HttpContext.Current.Response.Cookies.Set(objCookie);
             }
             get
@@ -269,13 +269,7 @@ namespace Velvara.Common
                 string result = string.Empty;
                 if (objCookie != null)
                 {
-                    try
-                    {
-                        result = Encoding.UTF8.GetString(MachineKey.Unprotect(HttpServerUtility.UrlTokenDecode(objCookie.Values.Get("Code")), "CodeCookie"));
-                    }
-                    catch (Exception)
-                    {
-                    }
+                    result = UnprotectCookie(objCookie.Values.Get("Code"), "CodeCookie");
                 }
                 return result;
             }

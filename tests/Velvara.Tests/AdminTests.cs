@@ -245,10 +245,11 @@ namespace Velvara.Tests
             Assert.Equal("1", site.Admin(new { Module = "Link", Action = "Add", LinkName = "<友站三>", LinkUrl = "http://three.example/?a=1&b=\"2\"" }));
             var list = site.Admin(new { Module = "Link" });
             Assert.Contains("<a href=\"http://three.example/?a=1&amp;b=&quot;2&quot;\" target=\"_blank\">", list);
-            var form = site.Admin(new { Module = "Link", Action = "Edit", ID = Requests.Id(list, "9", "&lt;友站三&gt;") });
+            long third = Requests.Id(list, "9", "&lt;友站三&gt;");
+            var form = site.Admin(new { Module = "Link", Action = "Edit", ID = third });
             Assert.Contains("value=\"&lt;友站三&gt;\"", form);
             Assert.Contains("value=\"http://three.example/?a=1&amp;b=&quot;2&quot;\"", form);
-            Assert.Equal("1", site.Admin(new { Module = "Link", Action = "Del", ID = Requests.Id(list, "9", "&lt;友站三&gt;") }));
+            Assert.Equal("1", site.Admin(new { Module = "Link", Action = "Del", ID = third }));
         }
     }
 }

@@ -102,8 +102,8 @@ namespace Velvara.Tests
         {
             for (int i = 0; ; i++)
             {
-                string read = Captcha.Read(client.GetByteArrayAsync("Service.ashx?Action=ValiCode").Result);
-                string answer = Admin(new { Module = "Login", Action = "Check", username = user, password = pass, code = code ?? read }, client);
+                byte[] image = client.GetByteArrayAsync("Service.ashx?Action=ValiCode").Result;
+                string answer = Admin(new { Module = "Login", Action = "Check", username = user, password = pass, code = code ?? Captcha.Read(image) }, client);
                 // a last character cut off at the image's edge can be misread: the user asks for another image
                 if (answer != "1" || code != null || i == 9) return answer;
             }
