@@ -14,14 +14,14 @@ WEB_PORT=${WEB_PORT:-8080}
 SQL_PORT=${SQL_PORT:-1433}
 if [ -z "$SKIP_BUILD" ]; then
   npm install --no-audit --no-fund --silent
-  dotnet build 005_VelvaraWebService -c Release -v q -nologo
+  dotnet build Velvara.WebService -c Release -v q -nologo
   dotnet build stubs/SqlServer -c Release -v q -nologo
 fi
 [ -z "$BUILD_ONLY" ] || exit 0
 rm -rf "$RUN_DIR/web" "$RUN_DIR/data"
 mkdir -p "$RUN_DIR/data"
-cp -r 005_VelvaraWebService/WebRoot "$RUN_DIR/web"
-cp -r 005_VelvaraWebService/bin/Release/net48 "$RUN_DIR/web/bin"
+cp -r Velvara.WebService/WebRoot "$RUN_DIR/web"
+cp -r Velvara.WebService/bin/Release/net48 "$RUN_DIR/web/bin"
 cp node_modules/jquery/dist/jquery.min.js "$RUN_DIR/web/Images/Js/jquery.js"
 cp -r stubs/Editor "$RUN_DIR/web/Editor"
 
