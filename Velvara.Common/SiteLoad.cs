@@ -113,8 +113,6 @@ namespace Velvara.Common
                     newValue = objReader.GetAttribute("Value");
                     if (!string.IsNullOrEmpty(NewKey) && !string.IsNullOrEmpty(newValue))
                     {
-                        NewKey = string.Format("{0}", NewKey);
-                        newValue = string.Format("{0}", newValue);
                         _UrlCache[NewKey] = newValue;
                     }
                 }
@@ -160,10 +158,10 @@ namespace Velvara.Common
             if (objCookie != null)
             {
                 string adminID = UnprotectCookie(objCookie.Values.Get("aID"), "AdminCookie");
-                int resulte = !string.IsNullOrEmpty(adminID) ? Fetch.ToInt (adminID) : 0;
-                if (resulte > 0)
+                int id = !string.IsNullOrEmpty(adminID) ? Fetch.ToInt (adminID) : 0;
+                if (id > 0)
                 {
-                    model = new Velvara.Data.Admin().GetModel(resulte);
+                    model = new Velvara.Data.Admin().GetModel(id);
                 }
             }
             return model;

@@ -136,8 +136,7 @@ namespace Velvara.Data
             sb.Append("SELECT * FROM [Velvara_Admin]");
             using (SqlDataReader dr = db.ExecuteReader(CommandType.Text, sb.ToString(), null))
             {
-                List<Model.Admin> list = GetList(dr);
-                return list;
+                return GetList(dr);
             }
         }
 
@@ -146,8 +145,7 @@ namespace Velvara.Data
         {
             using (SqlDataReader dr = db.GetPager(pageSize, pageIndex, "[Velvara_Admin]", fldSort, condition, sort))
             {
-                List<Model.Admin> list = GetList(dr);
-                return list;
+                return GetList(dr);
             }            
         }
 

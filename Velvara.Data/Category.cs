@@ -110,8 +110,7 @@ namespace Velvara.Data
             string sql = "SELECT * FROM [Velvara_Category]";
             using (SqlDataReader dr = db.ExecuteReader(CommandType.Text, sql, null))
             {
-                List<Model.Category> list = GetList(dr);
-                return list;
+                return GetList(dr);
             } 
         }
 

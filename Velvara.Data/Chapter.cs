@@ -107,8 +107,7 @@ namespace Velvara.Data
             string sql = string.Format("SELECT * FROM [Velvara_Chapter] WHERE [VolumeID]={0} ORDER BY [OrderID] ASC", VolumeID);
             using (SqlDataReader dr = db.ExecuteReader(CommandType.Text, sql, null))
             {
-                List<Model.Chapter> list = GetList(dr);
-                return list;
+                return GetList(dr);
             }
         }
 
@@ -118,8 +117,7 @@ namespace Velvara.Data
             string condition = "[VolumeID]=" + volumeID.ToString();
             using (SqlDataReader dr = db.GetPager(pageSize, pageIndex, "[Velvara_Chapter]", "[OrderID]", condition, sort))
             {
-                List<Model.Chapter> list = GetList(dr);
-                return list;
+                return GetList(dr);
             }
         }
 

@@ -98,8 +98,7 @@ namespace Velvara.Data
 										  };
             // 新ID在同一批语句中读取, 并发添加时不会取到其他请求的记录
             string sql = content.ToString() + ";SELECT SCOPE_IDENTITY()";
-            long n = db.GetLong(db.ExecuteScalar(CommandType.Text, sql, sqlParameter));
-            return n;
+            return db.GetLong(db.ExecuteScalar(CommandType.Text, sql, sqlParameter));
         }
         /// <summary>
         /// 更新漫画管理
@@ -134,8 +133,7 @@ namespace Velvara.Data
 										      db.CreateInSqlParameter("@LastTime",DbType.DateTime,model.LastTime),            
 										      db.CreateInSqlParameter("@ComicID",DbType.Int64,model.ComicID)
 										  };
-            bool flag = db.ExecuteNonQuery(CommandType.Text, content.ToString(), sqlParameter) > 0;
-            return flag;
+            return db.ExecuteNonQuery(CommandType.Text, content.ToString(), sqlParameter) > 0;
         }
         /// <summary>
         /// 删除漫画管理
@@ -145,8 +143,7 @@ namespace Velvara.Data
         public bool Delete(long ComicID)
         {
             string sql = String.Format("DELETE FROM [Velvara_Comic] WHERE [ComicID]={0}", ComicID);
-            bool flag = db.ExecuteNonQuery(CommandType.Text, sql, null) > 0;
-            return flag;
+            return db.ExecuteNonQuery(CommandType.Text, sql, null) > 0;
         }
         /// <summary>
         /// 获取漫画管理的模型

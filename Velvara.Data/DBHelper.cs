@@ -26,7 +26,7 @@ namespace Velvara.Data
         /// <returns>SQL分页语句</returns>
         private string GetPagerSQL(int pageSize, int pageIndex, string tblName, string fldName, string condition, bool sort)
         {
-            string sortMode = sort == true ? " ASC" : " DESC";
+            string sortMode = sort ? " ASC" : " DESC";
             if (pageIndex <= 1)
                 return "SELECT * FROM (SELECT *,ROW_NUMBER() OVER(ORDER BY "
                     + fldName
@@ -66,7 +66,6 @@ namespace Velvara.Data
             {
                 foreach (SqlParameter parm in cmdparms)
                 {
-                    parm.ParameterName = parm.ParameterName;
                     cmd.Parameters.Add(parm);
                 }
             }
@@ -375,7 +374,7 @@ namespace Velvara.Data
         /// <returns>bool</returns>
         public bool GetBool(object obj)
         {
-            return (obj.ToString() == "1" || obj.ToString().ToLower() == "true") ? true : false;
+            return obj.ToString() == "1" || obj.ToString().ToLower() == "true";
         }
         #endregion
         #region SQL参数生成区域

@@ -107,8 +107,7 @@ namespace Velvara.Data
             string sql = "SELECT * FROM [Velvara_Link]";
             using (SqlDataReader dr = db.ExecuteReader(CommandType.Text, sql, null))
             {
-                List<Model.Link> list = GetList(dr);
-                return list;
+                return GetList(dr);
             }
         }
         

@@ -146,8 +146,7 @@ namespace Velvara.Data
         {
             using (SqlDataReader dr = db.GetPager(pageSize, pageIndex, "[Velvara_Note]", fldName, condition, sort))
             {
-                List<Model.Note> list = GetList(dr);
-                return list;
+                return GetList(dr);
             }
         }
 

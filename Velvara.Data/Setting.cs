@@ -21,8 +21,7 @@ namespace Velvara.Data
         //GetSet
         public SqlDataReader GetSet()
         {
-            SqlDataReader dr = db.ExecuteReader(CommandType.Text, "SELECT * FROM [Velvara_Setting] WHERE [SetID]=1", null);
-            return dr;
+            return db.ExecuteReader(CommandType.Text, "SELECT * FROM [Velvara_Setting] WHERE [SetID]=1", null);
         }
         
         #endregion

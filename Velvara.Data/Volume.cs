@@ -147,8 +147,7 @@ namespace Velvara.Data
             }
             using (SqlDataReader dr = db.GetPager(pageSize, currPage, "[Velvara_Volume]", "[OrderID]", _condition, sort))
             {
-                List<Model.Volume> list = GetList(dr);
-                return list;
+                return GetList(dr);
             }
         }
         /// <summary>
@@ -178,8 +177,7 @@ namespace Velvara.Data
         {
             Velvara.Model.Volume model = GetModel(VolumeID);
             model.OrderID = OrderID;
-            bool flag = Update(model);
-            return flag;
+            return Update(model);
         }
 
         /// <summary>
