@@ -96,14 +96,14 @@ namespace Velvara.Template
         /// <summary>
         /// 检测是否为今天
         /// </summary>
-        private static bool CheckDate(DateTime dd1)
+        private static bool CheckDate(DateTime date)
         {
             // The result is true when the absolute difference from now is under one whole day in
             // either direction. It is a 24-hour window, not a calendar-day check. For example,
             // 23:00 yesterday against 08:00 today gives true.
             DateTime dt = DateTime.Now;
-            TimeSpan ts1 = dt - dd1;
-            TimeSpan ts2 = dd1 - dt;
+            TimeSpan ts1 = dt - date;
+            TimeSpan ts2 = date - dt;
             // TimeSpan.Days truncates toward zero, so both spans report 0 only when the gap is
             // below 24 hours.
             if (ts1.Days == 0 && ts2.Days == 0)
@@ -228,8 +228,8 @@ namespace Velvara.Template
             List<Velvara.Model.Comic> comicList = new Velvara.Data.Comic().GetList("SELECT * FROM [Velvara_Comic] WHERE [IsCheck]='True' AND [CategoryID]=" + CategoryID);
             // Listing pages hold 20 comics each. For example, 41 comics give 3 pages. With 0
             // comics the loop never runs, and no listing file is written.
-            int index = Fetch.ToInt(Math.Ceiling(Convert.ToDouble(comicList.Count) / 20));
-            for (int p = 1; p <= index; ++p)
+            int pageCount = Fetch.ToInt(Math.Ceiling(Convert.ToDouble(comicList.Count) / 20));
+            for (int p = 1; p <= pageCount; ++p)
             {
                 // List label indexes start at 0 on every page, matching the rows of its List block.
                 int i = 0;
@@ -263,24 +263,24 @@ namespace Velvara.Template
                     ++i;
                 }
                 // The pager builds links named List_N.ext from the total count.
-                string p2 = Factory.GetPager(20, p, comicList.Count, "List_<{Page}>." + SiteLoad.Scheme.Ext);
+                string pager = Factory.GetPager(20, p, comicList.Count, "List_<{Page}>." + SiteLoad.Scheme.Ext);
                 // Page 1 is saved as Index.ext, so its pager link is rewritten to point there.
-                SkinTheme.SetLabel("MultiPage", p2.Replace("List_1.", "Index."));
+                SkinTheme.SetLabel("MultiPage", pager.Replace("List_1.", "Index."));
                 string content = SkinTheme.RunParse("List.html");
-                string examplePath1 = Path.Combine(Factory.RootPath, "Cartoon/" + category.SaveName);
-                if (!Directory.Exists(examplePath1))
+                string categoryPath = Path.Combine(Factory.RootPath, "Cartoon/" + category.SaveName);
+                if (!Directory.Exists(categoryPath))
                 {
-                    Directory.CreateDirectory(examplePath1);
+                    Directory.CreateDirectory(categoryPath);
                 }
                 // The first page becomes the category's Index file. Later pages are saved as
                 // List_p. For example, page 3 is saved as List_3.ext.
                 if (p == 1)
                 {
-                    Velvara.Common.Fso.WriteFile(Path.Combine(examplePath1, "Index." + SiteLoad.Scheme.Ext), content, false, Encoding.UTF8);
+                    Velvara.Common.Fso.WriteFile(Path.Combine(categoryPath, "Index." + SiteLoad.Scheme.Ext), content, false, Encoding.UTF8);
                 }
                 else
                 {
-                    Velvara.Common.Fso.WriteFile(Path.Combine(examplePath1, "List_" + p.ToString() + "." + SiteLoad.Scheme.Ext), content, false, Encoding.UTF8);
+                    Velvara.Common.Fso.WriteFile(Path.Combine(categoryPath, "List_" + p.ToString() + "." + SiteLoad.Scheme.Ext), content, false, Encoding.UTF8);
                 }
 
                 // Comic pages are built only for the comics on the current listing page. Together,
@@ -384,15 +384,15 @@ namespace Velvara.Template
             // block.
             SkinTheme.SetLabel("AllPage", chapterList.Count.ToString());
             SkinTheme.SetBlock("PageList", chapterList.Count);
-            string constr = string.Empty;
+            string chapterScript = string.Empty;
             for (int j = 1; j <= chapterList.Count; j++)
             {
                // This builds script assignments chls[1] to chls[n], 1-based, with each image path
                // encoded by GetImgEnCode. For example, 2 chapters give two statements, and none
                // gives an empty string.
-               constr = constr + "chls[" + j + "] = '" + GetImgEnCode(chapterList[j - 1].ImgPath) + "';";
+               chapterScript = chapterScript + "chls[" + j + "] = '" + GetImgEnCode(chapterList[j - 1].ImgPath) + "';";
             }
-            SkinTheme.SetLabel("Chapters.List", constr);
+            SkinTheme.SetLabel("Chapters.List", chapterScript);
             for (int j = 1; j <= chapterList.Count; j++)
             {
                 // PageList rows are indexed from 0, but each displays its 1-based page number.
@@ -404,13 +404,13 @@ namespace Velvara.Template
             SkinTheme.SetLabel("Volume.PreID", new Velvara.Data.Volume().GetPreVolume(volume.VolumeID).VolumeID.ToString());
             SkinTheme.SetElect("Volume.NextVolume", new Velvara.Data.Volume().GetNextVolume(volume.VolumeID).VolumeID > 0);
             SkinTheme.SetLabel("Volume.NextID", new Velvara.Data.Volume().GetNextVolume(volume.VolumeID).VolumeID.ToString());
-            string fa = SkinTheme.RunParse("Chapter.html");
+            string content = SkinTheme.RunParse("Chapter.html");
             // This is the same folder as the comic detail page, so both link by relative name.
             string path = Path.Combine(Factory.RootPath, "Cartoon/" + new Velvara.Data.Category().GetModel(comic.CategoryID).SaveName) + "/" + Math.Ceiling(Convert.ToDouble(comic.ComicID) / 1000).ToString() + "/" + comic.ComicID.ToString() + "/";
             if (!Directory.Exists(path)) Directory.CreateDirectory(path);
             // The file name is the volume id plus the configured extension. For example, volume 77
             // becomes 77.ext.
-            Velvara.Common.Fso.WriteFile(Path.Combine(path, volume.VolumeID.ToString() + "." + SiteLoad.Scheme.Ext), fa, false, Encoding.UTF8);
+            Velvara.Common.Fso.WriteFile(Path.Combine(path, volume.VolumeID.ToString() + "." + SiteLoad.Scheme.Ext), content, false, Encoding.UTF8);
         }
     }
 }

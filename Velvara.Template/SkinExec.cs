@@ -138,7 +138,7 @@ namespace Velvara.Template
             string strSkinText = GetSkinText(strFileName);
 
 
-            MatchEvaluator mEvaluator = new MatchEvaluator(RunParseHanlder);
+            MatchEvaluator mEvaluator = new MatchEvaluator(IncludeHandler);
             strSkinText = Regex.Replace(strSkinText, IncPat, mEvaluator, RegexOptions.IgnoreCase);
 
             return Parse(strSkinText);
@@ -148,7 +148,7 @@ namespace Velvara.Template
         /// <summary>
         /// An include tag with an empty name is removed from the output.
         /// </summary>
-        private string RunParseHanlder(Match token)
+        private string IncludeHandler(Match token)
         {
             string strVal = token.Groups["INCLUDE"].Value;
             if (!string.IsNullOrEmpty(strVal))

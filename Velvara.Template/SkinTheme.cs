@@ -136,9 +136,9 @@ namespace Velvara.Template
                     // inside this loop can find their row.
                     cTable[cTable.Count - 1].Index = j;
                 }
-                foreach (var tWaypoint in oTree.Childs)
+                foreach (var tChild in oTree.Childs)
                 {
-                    SkinNode tNodeStru = tWaypoint.Content;
+                    SkinNode tNodeStru = tChild.Content;
                     //----------------- 文本节点
                     if (tNodeStru is TxtSkinNode)
                     {
@@ -170,7 +170,7 @@ namespace Velvara.Template
                         if (tIntBlockCount != 0)
                         {
                             cTable.Add(new SkinData(tNodeStru.Value, tIntBlockCount, -1));
-                            tBuilder.Append(RunParse(tWaypoint, cTable, strFileName));
+                            tBuilder.Append(RunParse(tChild, cTable, strFileName));
                         }
                         continue;
                     }
@@ -187,7 +187,7 @@ namespace Velvara.Template
 
                         if (GetCon(tRenderStru))
                         {
-                            tBuilder.Append(RunParse(tWaypoint, cTable, strFileName));
+                            tBuilder.Append(RunParse(tChild, cTable, strFileName));
                         }
                         continue;
                     }
@@ -238,9 +238,9 @@ namespace Velvara.Template
             // does not affect files already cached.
             if (!_Cache.ContainsKey(strFileName))
             {
-                var strPath = new SkinExec().Parse(_SkinName, strFileName);
-                _Cache.Add(strFileName, strPath);
-                return strPath;
+                var oTree = new SkinExec().Parse(_SkinName, strFileName);
+                _Cache.Add(strFileName, oTree);
+                return oTree;
             }
             return _Cache[strFileName];
         }

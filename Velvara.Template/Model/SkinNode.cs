@@ -58,7 +58,6 @@ namespace Velvara.Template.Model
         public SkinTreeNode(T Data, SkinTreeNode<T> Parent)
         {
             this._Childs = new List<SkinTreeNode<T>>();
-            this._Data = default(T);
             this._Data = Data;
             this._Parent = Parent;
         }
