@@ -25,12 +25,12 @@ namespace Velvara.WebService
             SkinTheme.SetLabel("Common.SiteTitle", SiteLoad.Scheme.SiteTitle);
             SkinTheme.SetBlock("CategoryList",new Category().GetCount());
             List<Model.Category> listCategory = new Category().GetList();
-            int tmpCategory = 0;
+            int i = 0;
             foreach (var item in listCategory)
             {
-                SkinTheme.SetLabel(string.Format("CategoryList.SaveName_{0}",tmpCategory),item.SaveName);
-                SkinTheme.SetLabel(string.Format("CategoryList.Name_{0}", tmpCategory), Fetch.HtmlEncode(item.CategoryName));
-                tmpCategory++;
+                SkinTheme.SetLabel(string.Format("CategoryList.SaveName_{0}",i),item.SaveName);
+                SkinTheme.SetLabel(string.Format("CategoryList.Name_{0}", i), Fetch.HtmlEncode(item.CategoryName));
+                i++;
             }
             SkinTheme.SetLabel("Common.Ext",SiteLoad.Scheme.Ext);
             SkinTheme.SetLabel("Common.SaveFace", SiteLoad.Scheme.SaveFace);
@@ -44,18 +44,18 @@ namespace Velvara.WebService
         {
             List<Model.Comic> listComic = new Comic().GetList("SELECT TOP 15 * FROM [Velvara_Comic] WHERE [IsCheck]='True' ORDER BY [Visit] DESC");
             SkinTheme.SetBlock("TopList",listComic.Count);
-            int tmpTopList = 0;
+            int i = 0;
             foreach (var item in listComic)
             {
-                int tmpTop = tmpTopList + 1;
-                SkinTheme.SetLabel(string.Format("TopList.Top_{0}",tmpTopList),tmpTop.ToString());
-                SkinTheme.SetLabel(string.Format("TopList.ID_{0}", tmpTopList), tmpTop.ToString());
-                SkinTheme.SetLabel(string.Format("TopList.SaveName_{0}", tmpTopList), new Category().GetModel(item.CategoryID).SaveName);
-                SkinTheme.SetLabel(string.Format("TopList.TID_{0}", tmpTopList), Math.Ceiling(Convert.ToDouble(item.ComicID) / 1000).ToString());
-                SkinTheme.SetLabel(string.Format("TopList.CID_{0}", tmpTopList), item.ComicID.ToString());
-                SkinTheme.SetLabel(string.Format("TopList.Name_{0}", tmpTopList), item.ComicName);
-                SkinTheme.SetLabel(string.Format("TopList.Visit_{0}", tmpTopList), item.Visit.ToString());
-                tmpTopList++;
+                int j = i + 1;
+                SkinTheme.SetLabel(string.Format("TopList.Top_{0}",i),j.ToString());
+                SkinTheme.SetLabel(string.Format("TopList.ID_{0}", i), j.ToString());
+                SkinTheme.SetLabel(string.Format("TopList.SaveName_{0}", i), new Category().GetModel(item.CategoryID).SaveName);
+                SkinTheme.SetLabel(string.Format("TopList.TID_{0}", i), Math.Ceiling(Convert.ToDouble(item.ComicID) / 1000).ToString());
+                SkinTheme.SetLabel(string.Format("TopList.CID_{0}", i), item.ComicID.ToString());
+                SkinTheme.SetLabel(string.Format("TopList.Name_{0}", i), item.ComicName);
+                SkinTheme.SetLabel(string.Format("TopList.Visit_{0}", i), item.Visit.ToString());
+                i++;
             }
         }
         /// <summary>
@@ -65,17 +65,17 @@ namespace Velvara.WebService
         {
             List<Model.Comic> listComic = new Comic().GetList("SELECT TOP 15 * FROM [Velvara_Comic] WHERE [IsTop]='True' AND [IsCheck]='True' ORDER BY [Visit] DESC");
             SkinTheme.SetBlock("RecommList",listComic.Count);
-            int tmpRecoml = 0;
+            int i = 0;
             foreach (var item in listComic)
             {
-                SkinTheme.SetLabel(string.Format("RecommList.SaveName_{0}", tmpRecoml), new Category().GetModel(item.CategoryID).SaveName);
-                SkinTheme.SetLabel(string.Format("RecommList.CID_{0}", tmpRecoml), item.ComicID.ToString());
-                SkinTheme.SetLabel(string.Format("RecommList.TID_{0}", tmpRecoml), Math.Ceiling(Convert.ToDouble(item.ComicID) / 1000).ToString());
-                SkinTheme.SetLabel(string.Format("RecommList.FaceExt_{0}", tmpRecoml), item.FaceExt);
-                SkinTheme.SetLabel(string.Format("RecommList.Name_{0}", tmpRecoml), item.ComicName);
-                SkinTheme.SetLabel(string.Format("RecommList.LastName_{0}", tmpRecoml), new Volume().GetLastVolume(item.ComicID).VolumeName);
-                SkinTheme.SetLabel(string.Format("RecommList.State_{0}", tmpRecoml), new Comic().GetState(item.State));
-                tmpRecoml++;
+                SkinTheme.SetLabel(string.Format("RecommList.SaveName_{0}", i), new Category().GetModel(item.CategoryID).SaveName);
+                SkinTheme.SetLabel(string.Format("RecommList.CID_{0}", i), item.ComicID.ToString());
+                SkinTheme.SetLabel(string.Format("RecommList.TID_{0}", i), Math.Ceiling(Convert.ToDouble(item.ComicID) / 1000).ToString());
+                SkinTheme.SetLabel(string.Format("RecommList.FaceExt_{0}", i), item.FaceExt);
+                SkinTheme.SetLabel(string.Format("RecommList.Name_{0}", i), item.ComicName);
+                SkinTheme.SetLabel(string.Format("RecommList.LastName_{0}", i), new Volume().GetLastVolume(item.ComicID).VolumeName);
+                SkinTheme.SetLabel(string.Format("RecommList.State_{0}", i), new Comic().GetState(item.State));
+                i++;
             }
         }
     }

@@ -13,7 +13,6 @@ namespace Velvara.WebService
         public void ProcessRequest (HttpContext context) {
             string Action = Factory.Request("Action");
             HttpResponse Response = HttpContext.Current.Response;
-            HttpRequest Request = HttpContext.Current.Request;
             Response.Clear();
             switch (Action)
             {

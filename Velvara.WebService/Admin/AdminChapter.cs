@@ -37,7 +37,7 @@ namespace Velvara.WebService.Admin
                         }
                         else
                         {
-                            String ChildPath = chapter.ImgPath;
+                            String OldPath = chapter.ImgPath;
                             if (!String.IsNullOrEmpty(ImgPath) && ImgPath != "undefined")
                             {
                                 chapter.ImgPath = ImgPath;
@@ -49,9 +49,9 @@ namespace Velvara.WebService.Admin
                                 {
                                     try
                                     {
-                                        if (IsUploadPath(ChildPath))
+                                        if (IsUploadPath(OldPath))
                                         {
-                                            Fso.DeleteFile(ChildPath);
+                                            Fso.DeleteFile(OldPath);
                                         }
                                     }
                                     catch (Exception e)
@@ -81,14 +81,14 @@ namespace Velvara.WebService.Admin
                     if (!String.IsNullOrEmpty(ID))
                     {
                         Chapter deleted = new Data.Chapter().GetModel(Fetch.ToLong(ID));
-                        String Path = deleted != null ? deleted.ImgPath : null;
+                        String DeletedPath = deleted != null ? deleted.ImgPath : null;
                         if (new Data.Chapter().Delete(Fetch.ToLong(ID)))
                         {
                             try
                             {
-                                if (IsUploadPath(Path))
+                                if (IsUploadPath(DeletedPath))
                                 {
-                                    Fso.DeleteFile(Path);
+                                    Fso.DeleteFile(DeletedPath);
                                 }
                             }
                             catch (Exception e)

@@ -230,8 +230,8 @@ namespace Velvara.WebService.Admin
                     break;
                 default:
                     StringBuilder str = new StringBuilder();
-                    string strTmp = Factory.Request("P");
-                    int P = string.IsNullOrEmpty(strTmp) ? 1 : strTmp == "0" ? 1 : Fetch.ToInt(strTmp);
+                    string strPage = Factory.Request("P");
+                    int P = string.IsNullOrEmpty(strPage) ? 1 : strPage == "0" ? 1 : Fetch.ToInt(strPage);
                     str.Append("<div class=\"SubMenu\"><a href=\"javascript:$.Run(5)\">漫画管理</a> | <a href=\"javascript:$.Run(5,1)\">添加漫画</a></div>");
                     str.Append("<div align=\"left\" style=\"padding:5px;\">");
                     str.Append("<table border=\"0\" cellpadding=\"2\" cellspacing=\"1\" class=\"TablePanel\">");

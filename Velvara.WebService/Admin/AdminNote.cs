@@ -21,21 +21,21 @@ namespace Velvara.WebService.Admin
             string IsTop = Factory.Request("IsTop");
 
             StringBuilder strContent;
-            Velvara.Model.Note Model, Model1 = new Velvara.Model.Note();
+            Velvara.Model.Note Model, PostModel = new Velvara.Model.Note();
             switch (action)
             {
                 case "Add":
                     if (!string.IsNullOrEmpty(Title))
                     {
-                        Model1.AdminID = Administrator.AdminID;
-                        Model1.Content = Content;
-                        Model1.IsTop = Fetch.ToBool(IsTop);
-                        Model1.PostIP = Factory.UserIP;
-                        Model1.PostTime = DateTime.Now;
-                        Model1.Title = Title;
-                        Model1.Url = Url;
+                        PostModel.AdminID = Administrator.AdminID;
+                        PostModel.Content = Content;
+                        PostModel.IsTop = Fetch.ToBool(IsTop);
+                        PostModel.PostIP = Factory.UserIP;
+                        PostModel.PostTime = DateTime.Now;
+                        PostModel.Title = Title;
+                        PostModel.Url = Url;
 
-                        Response.Write(new Velvara.Data.Note().Add(Model1) ? "1" : "0");
+                        Response.Write(new Velvara.Data.Note().Add(PostModel) ? "1" : "0");
                     }
                     else
                     {
@@ -74,16 +74,16 @@ namespace Velvara.WebService.Admin
                         }
                         else
                         {
-                            Model1 = new Velvara.Data.Note().GetModel(Fetch.ToInt(Id));
+                            PostModel = new Velvara.Data.Note().GetModel(Fetch.ToInt(Id));
 
-                            Model1.Content = Content;
-                            Model1.IsTop = Fetch.ToBool(IsTop);
-                            Model1.PostIP = Factory.UserIP;
-                            Model1.PostTime = DateTime.Now;
-                            Model1.Title = Title;
-                            Model1.Url = Url;
+                            PostModel.Content = Content;
+                            PostModel.IsTop = Fetch.ToBool(IsTop);
+                            PostModel.PostIP = Factory.UserIP;
+                            PostModel.PostTime = DateTime.Now;
+                            PostModel.Title = Title;
+                            PostModel.Url = Url;
 
-                            Response.Write(new Velvara.Data.Note().Update(Model1) ? "1" : "0");
+                            Response.Write(new Velvara.Data.Note().Update(PostModel) ? "1" : "0");
                         }
                     }
                     break;
@@ -104,15 +104,15 @@ namespace Velvara.WebService.Admin
                     strContent.Append("</tr>");
 
                     System.Collections.Generic.List<Velvara.Model.Note> NoteList = new Velvara.Data.Note().GetList(13, page, "", "[NoteID]", false);
-                    foreach (Velvara.Model.Note Model2 in NoteList)
+                    foreach (Velvara.Model.Note Item in NoteList)
                     {
-                        strContent.Append("<tr><td align=\"center\">" + Model2.NoteID + "</td><td><a href=\"javascript:$.Run(3,2," + Model2.NoteID + "," + page + ")\">" + Model2.Title + "</a></td>");
-                        strContent.AppendFormat("<td align=\"left\">{0}</td>", string.IsNullOrEmpty(Model2.Url) ? "&nbsp;" : Model2.Url);
-                        strContent.Append("<td align=\"left\">" + Fetch.SubStr(Fetch.HtmlEncode(Model2.Content), 100, "...") + "</td>");
-                        strContent.Append("<td align=\"left\">" + Model2.PostTime.ToString("yyyy-MM-dd") + "</td>");
-                        strContent.Append("<td align=\"left\">" + Model2.PostIP + "</td>");
-                        strContent.Append("<td align=\"center\">" + new Velvara.Data.Admin().GetModel(Model2.AdminID).UserName + "</td>");
-                        strContent.Append("<td align=\"center\"><img border=\"0\" src=\"Images/Admin/del.gif\" alt=\"删除公告\" width=\"16\" height=\"16\" onclick=\"$.Run(3,3," + Model2.NoteID.ToString() + "," + page.ToString() + ")\" style=\"cursor:pointer\" /></td></tr>");
+                        strContent.Append("<tr><td align=\"center\">" + Item.NoteID + "</td><td><a href=\"javascript:$.Run(3,2," + Item.NoteID + "," + page + ")\">" + Item.Title + "</a></td>");
+                        strContent.AppendFormat("<td align=\"left\">{0}</td>", string.IsNullOrEmpty(Item.Url) ? "&nbsp;" : Item.Url);
+                        strContent.Append("<td align=\"left\">" + Fetch.SubStr(Fetch.HtmlEncode(Item.Content), 100, "...") + "</td>");
+                        strContent.Append("<td align=\"left\">" + Item.PostTime.ToString("yyyy-MM-dd") + "</td>");
+                        strContent.Append("<td align=\"left\">" + Item.PostIP + "</td>");
+                        strContent.Append("<td align=\"center\">" + new Velvara.Data.Admin().GetModel(Item.AdminID).UserName + "</td>");
+                        strContent.Append("<td align=\"center\"><img border=\"0\" src=\"Images/Admin/del.gif\" alt=\"删除公告\" width=\"16\" height=\"16\" onclick=\"$.Run(3,3," + Item.NoteID.ToString() + "," + page.ToString() + ")\" style=\"cursor:pointer\" /></td></tr>");
                     }
 
                     strContent.Append("</table><br /><br /><div id=\"ShowMsg\" style=\"color:red\"></div>");

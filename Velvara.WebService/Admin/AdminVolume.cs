@@ -83,9 +83,9 @@ namespace Velvara.WebService.Admin
                             try
                             {
                                 String DirectoryPath = Factory.RootPath;
-                                String Path = "Files/Cartoon/";
+                                String CartoonPath = "Files/Cartoon/";
                                 long comicid = new Data.Volume().GetModel(Fetch.ToLong(ID)).ComicID;
-                                String folder = System.IO.Path.Combine(DirectoryPath, Path + comicid.ToString() + "/" + ID);
+                                String folder = System.IO.Path.Combine(DirectoryPath, CartoonPath + comicid.ToString() + "/" + ID);
                                 Fso.DeleteDirectory(folder);
                             }
                             catch (Exception e) 

@@ -28,11 +28,11 @@ namespace Velvara.WebService.Default
             {
                 SkinTheme.SetLabel(string.Format("List.CID_{0}", i), model.ComicID.ToString());
                 SkinTheme.SetLabel(string.Format("List.SaveName_{0}", i), new Category().GetModel(model.CategoryID).SaveName);
-                SkinTheme.SetLabel(string.Format("List.TID_{0}", i), Math.Ceiling(Convert.ToDouble(model.ComicID) / (double)1000).ToString());
+                SkinTheme.SetLabel(string.Format("List.TID_{0}", i), Math.Ceiling(Convert.ToDouble(model.ComicID) / 1000).ToString());
                 SkinTheme.SetLabel(string.Format("List.FaceExt_{0}", i), model.FaceExt);
                 SkinTheme.SetLabel(string.Format("List.Name_{0}", i), model.ComicName);
                 SkinTheme.SetLabel(string.Format("List.Visit_{0}", i), model.Visit.ToString());
-                SkinTheme.SetLabel(string.Format("List.LastName_{0}", i), (string.IsNullOrEmpty((new Volume()).GetLastVolume(model.ComicID).VolumeName)) ? "暂无更新" : new Volume().GetLastVolume(model.ComicID).VolumeName);
+                SkinTheme.SetLabel(string.Format("List.LastName_{0}", i), (string.IsNullOrEmpty(new Volume().GetLastVolume(model.ComicID).VolumeName)) ? "暂无更新" : new Volume().GetLastVolume(model.ComicID).VolumeName);
                 SkinTheme.SetLabel(string.Format("List.State_{0}", i), new Comic().GetState(model.State));
                 SkinTheme.SetLabel(string.Format("List.LastTime_{0}", i), model.LastTime.ToString("yyyy-MM-dd"));
                 i++;
