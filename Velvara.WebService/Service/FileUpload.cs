@@ -22,10 +22,10 @@ namespace Velvara.WebService.Service
             string Volume = Velvara.Common.Factory.Request("VID");
             HttpFileCollection Files = HttpContext.Current.Request.Files;
             HttpResponse Response = HttpContext.Current.Response;
-            HttpPostedFile Files1 = null;
+            HttpPostedFile FirstFile = null;
             try
             {
-                Files1 = Files[0];
+                FirstFile = Files[0];
             }
             catch
             {
@@ -47,69 +47,69 @@ namespace Velvara.WebService.Service
                     }
                     else
                     {
-                        if (Files1 == null)
+                        if (FirstFile == null)
                         {
                             FileStat = "102";//文件未上传
                         }
-                        else if (Files1.ContentLength == 0)
+                        else if (FirstFile.ContentLength == 0)
                         {
                             FileStat = "102";//文件上传失败
                         }
-                        else if (!Factory.CheckFile(Factory.FilterFile(Path.GetExtension(Files1.FileName).ToLower()), "jpg,gif,jpeg,png,bmp,rar,zip,tar,gz,txt"))
+                        else if (!Factory.CheckFile(Factory.FilterFile(Path.GetExtension(FirstFile.FileName).ToLower()), "jpg,gif,jpeg,png,bmp,rar,zip,tar,gz,txt"))
                         {
                             FileStat = "202";//文件类型不在允许范围
                         }
                         else
                         {
-                            string Path = "Files/Attach/Month_" + DateTime.Now.ToString("yyMM");
-                            string AbsPath = System.IO.Path.Combine(Factory.RootPath, Path);
+                            string AttachPath = "Files/Attach/Month_" + DateTime.Now.ToString("yyMM");
+                            string AbsPath = System.IO.Path.Combine(Factory.RootPath, AttachPath);
                             if (!Directory.Exists(AbsPath))
                             {
                                 Directory.CreateDirectory(AbsPath);
                             }
-                            string FileName = DateTime.Now.ToString("yyMM") + "_" + Fetch.ToMd5(DateTime.Now.Year + "" + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + DateTime.Now.Millisecond) + System.IO.Path.GetExtension(Files1.FileName);
-                            Files1.SaveAs(System.IO.Path.Combine(AbsPath, FileName));
-                            FileUrl = SiteLoad.Scheme.SiteUrl + "/" + Path + "/" + FileName;
+                            string FileName = DateTime.Now.ToString("yyMM") + "_" + Fetch.ToMd5(DateTime.Now.Year + "" + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + DateTime.Now.Millisecond) + System.IO.Path.GetExtension(FirstFile.FileName);
+                            FirstFile.SaveAs(System.IO.Path.Combine(AbsPath, FileName));
+                            FileUrl = SiteLoad.Scheme.SiteUrl + "/" + AttachPath + "/" + FileName;
                         }
                     }
                     Response.Write("<script type=\"text/javascript\">window.parent.OnUploadCompleted(" + FileStat + ",'" + FileUrl + "') ;</script>");
                     break;
                 case "Face"://个人资料头像
                     string FileMsg = "#JN&UF*#$Y@&*#";
-                    string Path2 = string.Empty;
+                    string FacePath = string.Empty;
                     if (SiteLoad.Admin.AdminID <= 0)
                     {
                         FileMsg = "101";//您尚未登录
                     }
-                    else if (Files1 == null)
+                    else if (FirstFile == null)
                     {
                         FileMsg = "102";//文件未上传
                     }
-                    else if (Files1.ContentLength == 0)
+                    else if (FirstFile.ContentLength == 0)
                     {
                         FileMsg = "102";//文件上传失败
                     }
-                    else if (!Factory.CheckFile(Factory.FilterFile(Path.GetExtension(Files1.FileName).ToLower()), "jpg,gif,jpeg,png,bmp"))
+                    else if (!Factory.CheckFile(Factory.FilterFile(Path.GetExtension(FirstFile.FileName).ToLower()), "jpg,gif,jpeg,png,bmp"))
                     {
                         FileMsg = "202";//文件类型不在允许范围
                     }
                     else
                     {
-                        string Path3Temp = SiteLoad.Scheme.SaveFace;
-                        string AbsPath = System.IO.Path.Combine(Factory.RootPath, Path3Temp);
+                        string FaceFolder = SiteLoad.Scheme.SaveFace;
+                        string AbsPath = System.IO.Path.Combine(Factory.RootPath, FaceFolder);
                         if (!Directory.Exists(AbsPath))
                         {
                             Directory.CreateDirectory(AbsPath);
                         }
-                        string FileName = DateTime.Now.ToString("yyMM") + "_" + Fetch.ToMd5(System.DateTime.Now.Year + "" + System.DateTime.Now.Month + System.DateTime.Now.Day + System.DateTime.Now.Hour + System.DateTime.Now.Minute + System.DateTime.Now.Second + System.DateTime.Now.Millisecond) + System.IO.Path.GetExtension(Files1.FileName);
-                        Files1.SaveAs(System.IO.Path.Combine(AbsPath, FileName));
-                        Path2 = Path3Temp + "/" + FileName;
+                        string FileName = DateTime.Now.ToString("yyMM") + "_" + Fetch.ToMd5(System.DateTime.Now.Year + "" + System.DateTime.Now.Month + System.DateTime.Now.Day + System.DateTime.Now.Hour + System.DateTime.Now.Minute + System.DateTime.Now.Second + System.DateTime.Now.Millisecond) + System.IO.Path.GetExtension(FirstFile.FileName);
+                        FirstFile.SaveAs(System.IO.Path.Combine(AbsPath, FileName));
+                        FacePath = FaceFolder + "/" + FileName;
                     }
-                    Response.Write(FileMsg == "#JN&UF*#$Y@&*#" ? Path2 : FileMsg);
+                    Response.Write(FileMsg == "#JN&UF*#$Y@&*#" ? FacePath : FileMsg);
                     break;
                 case "Chapter"://漫画图片上传
                     string MsgShow = "#JN&UF*#$Y@&*#";
-                    string MsgShow1 = string.Empty;
+                    string SuccessMsg = string.Empty;
                     if (SiteLoad.Admin.AdminID <= 0)
                     {
                         MsgShow = "101";//您尚未登录
@@ -120,30 +120,30 @@ namespace Velvara.WebService.Service
                         {
                         for (int i = 0; i < Files.Count; i++)
                         {
-                            HttpPostedFile PostedFiles = Files[i];
-                            if (PostedFiles == null)
+                            HttpPostedFile PostedFile = Files[i];
+                            if (PostedFile == null)
                             {
-                                MsgShow += PostedFiles.FileName + "文件为空";
+                                MsgShow += PostedFile.FileName + "文件为空";
                                 continue;
                             }
-                            if (PostedFiles.ContentLength == 0)
+                            if (PostedFile.ContentLength == 0)
                             {
-                                MsgShow += PostedFiles.FileName + "文件为空";
+                                MsgShow += PostedFile.FileName + "文件为空";
                                 continue;
                             }
-                            if (!Factory.CheckFile(Factory.FilterFile(Path.GetExtension(PostedFiles.FileName).ToLower()), "jpg,gif,jpeg,png,bmp"))
+                            if (!Factory.CheckFile(Factory.FilterFile(Path.GetExtension(PostedFile.FileName).ToLower()), "jpg,gif,jpeg,png,bmp"))
                             {
-                                MsgShow += PostedFiles.FileName + "为不允许文件类型";
+                                MsgShow += PostedFile.FileName + "为不允许文件类型";
                                 continue;
                             }
-                            string Path3 = "Files/Cartoon/";
-                            Path3 += Folder + "/" + Volume;
+                            string SavePath = "Files/Cartoon/";
+                            SavePath += Folder + "/" + Volume;
 
-                            string AbsPath = System.IO.Path.Combine(Factory.RootPath, Path3);
+                            string AbsPath = System.IO.Path.Combine(Factory.RootPath, SavePath);
 
                             if (!IsInFolder(System.IO.Path.Combine(Factory.RootPath, "Files/Cartoon"), AbsPath))
                             {
-                                MsgShow += PostedFiles.FileName + "保存路径无效";
+                                MsgShow += PostedFile.FileName + "保存路径无效";
                                 continue;
                             }
 
@@ -151,18 +151,18 @@ namespace Velvara.WebService.Service
                             {
                                 Directory.CreateDirectory(AbsPath);
                             }
-                            string FileName = DateTime.Now.ToString("yyMM") + "_" + Fetch.ToMd5(DateTime.Now.Year + "" + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + DateTime.Now.Millisecond + "_" + i) + System.IO.Path.GetExtension(PostedFiles.FileName);
+                            string FileName = DateTime.Now.ToString("yyMM") + "_" + Fetch.ToMd5(DateTime.Now.Year + "" + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + DateTime.Now.Millisecond + "_" + i) + System.IO.Path.GetExtension(PostedFile.FileName);
 
-                            PostedFiles.SaveAs(System.IO.Path.Combine(AbsPath, FileName));
+                            PostedFile.SaveAs(System.IO.Path.Combine(AbsPath, FileName));
 
                             Velvara.Model.Chapter Model = new Velvara.Model.Chapter();
-                            Model.ImgPath = Path3 + "/" + FileName;
+                            Model.ImgPath = SavePath + "/" + FileName;
                             Model.VolumeID = Fetch.ToLong(Volume);
-                            Velvara.Data.Chapter DataBase = new Velvara.Data.Chapter();
+                            Velvara.Data.Chapter ChapterData = new Velvara.Data.Chapter();
 
-                            if (DataBase.Add(Model))
+                            if (ChapterData.Add(Model))
                             {
-                                MsgShow1 += PostedFiles.FileName + "上传成功<br />";
+                                SuccessMsg += PostedFile.FileName + "上传成功<br />";
                             }
                         }
                         }
@@ -171,52 +171,52 @@ namespace Velvara.WebService.Service
                             MsgShow += ex.Message;
                         }
                     }
-                    Response.Write(MsgShow == "#JN&UF*#$Y@&*#" ? MsgShow1 : MsgShow);
+                    Response.Write(MsgShow == "#JN&UF*#$Y@&*#" ? SuccessMsg : MsgShow);
                     break;
                 case "ChapterEdit"://单图片编辑
-                    string MsgShow2 = "#JN&UF*#$Y@&*#";
-                    string MsgShow3 = string.Empty;
+                    string EditMsg = "#JN&UF*#$Y@&*#";
+                    string EditPath = string.Empty;
                     if (!string.IsNullOrEmpty(Volume))
                     {
-                        string TopID = new Velvara.Data.Volume().GetModel(Fetch.ToLong(Volume)).ComicID.ToString();
+                        string ComicID = new Velvara.Data.Volume().GetModel(Fetch.ToLong(Volume)).ComicID.ToString();
                         if (SiteLoad.Admin.AdminID <= 0)
                         {
-                            MsgShow2 = "101";//您尚未登录
+                            EditMsg = "101";//您尚未登录
                         }
-                        else if (Files1 == null)
+                        else if (FirstFile == null)
                         {
-                            MsgShow2 += Files1.FileName + "文件为空";
+                            EditMsg += FirstFile.FileName + "文件为空";
                         }
-                        else if (Files1.ContentLength == 0)
+                        else if (FirstFile.ContentLength == 0)
                         {
-                            MsgShow2 += Files1.FileName + "文件为空";
+                            EditMsg += FirstFile.FileName + "文件为空";
                         }
-                        else if (!Factory.CheckFile(Factory.FilterFile(Path.GetExtension(Files1.FileName).ToLower()), "jpg,gif,jpeg,png,bmp"))
+                        else if (!Factory.CheckFile(Factory.FilterFile(Path.GetExtension(FirstFile.FileName).ToLower()), "jpg,gif,jpeg,png,bmp"))
                         {
-                            MsgShow2 += Files1.FileName + "为不允许文件类型";
+                            EditMsg += FirstFile.FileName + "为不允许文件类型";
                         }
-                        else if (!IsInFolder(System.IO.Path.Combine(Factory.RootPath, "Files/Cartoon"), System.IO.Path.Combine(Factory.RootPath, "Files/Cartoon/" + TopID + "/" + Volume)))
+                        else if (!IsInFolder(System.IO.Path.Combine(Factory.RootPath, "Files/Cartoon"), System.IO.Path.Combine(Factory.RootPath, "Files/Cartoon/" + ComicID + "/" + Volume)))
                         {
-                            MsgShow2 += Files1.FileName + "保存路径无效";
+                            EditMsg += FirstFile.FileName + "保存路径无效";
                         }
                         else
                         {
-                            string Path3 = "Files/Cartoon/";
-                            Path3 += TopID + "/" + Volume;
+                            string SavePath = "Files/Cartoon/";
+                            SavePath += ComicID + "/" + Volume;
 
-                            string AbsPath = System.IO.Path.Combine(Factory.RootPath, Path3);
+                            string AbsPath = System.IO.Path.Combine(Factory.RootPath, SavePath);
 
                             if (!Directory.Exists(AbsPath))
                             {
                                 Directory.CreateDirectory(AbsPath);
                             }
-                            string FileName = DateTime.Now.ToString("yyMM") + "_" + Fetch.ToMd5(DateTime.Now.Year + "" + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + DateTime.Now.Millisecond) + System.IO.Path.GetExtension(Files1.FileName);
+                            string FileName = DateTime.Now.ToString("yyMM") + "_" + Fetch.ToMd5(DateTime.Now.Year + "" + DateTime.Now.Month + DateTime.Now.Day + DateTime.Now.Hour + DateTime.Now.Minute + DateTime.Now.Second + DateTime.Now.Millisecond) + System.IO.Path.GetExtension(FirstFile.FileName);
 
-                            Files1.SaveAs(System.IO.Path.Combine(AbsPath, FileName));
+                            FirstFile.SaveAs(System.IO.Path.Combine(AbsPath, FileName));
 
-                            MsgShow3 += Path3 + "/" + FileName;
+                            EditPath += SavePath + "/" + FileName;
                         }
-                        Response.Write(MsgShow2 == "#JN&UF*#$Y@&*#" ? MsgShow3 : MsgShow2);
+                        Response.Write(EditMsg == "#JN&UF*#$Y@&*#" ? EditPath : EditMsg);
                     }
                     break;
             }
