@@ -37,9 +37,9 @@ namespace Velvara.WebService.Setup
             writer.Append("<br />开始检测创建文件权限.....");
             try
             {
-                StreamWriter writerf = new StreamWriter(Server.MapPath("~/Velvara/Velvara.txt"), false, Encoding.UTF8);
-                writerf.Write("VelvaraComic 创建测试文件");
-                writerf.Close();
+                StreamWriter fileWriter = new StreamWriter(Server.MapPath("~/Velvara/Velvara.txt"), false, Encoding.UTF8);
+                fileWriter.Write("VelvaraComic 创建测试文件");
+                fileWriter.Close();
                 writer.Append("<font color=blue>创建文件Yom/Velvara.txt成功！</font>");
             }
             catch (Exception e)

@@ -1,4 +1,3 @@
-using System.Data.OleDb;
 using System.Web;
 
 namespace Velvara.WebService.Setup

@@ -96,16 +96,16 @@ namespace Velvara.WebService.Setup
             {
                 File.Delete(HttpContext.Current.Server.MapPath("~/Web.Config"));
             }
-            foreach (XmlNode xNode1 in xNode)
+            foreach (XmlNode xChild in xNode)
             {
-                if (xNode1.Name == "add")
+                if (xChild.Name == "add")
                 {
-                    XmlAttribute xa1, xa2;
-                    xa1 = xNode1.Attributes["name"];
-                    xa2 = xNode1.Attributes["connectionString"];
-                    if (xa1.Value == "connectionString")
+                    XmlAttribute xaName, xaConn;
+                    xaName = xChild.Attributes["name"];
+                    xaConn = xChild.Attributes["connectionString"];
+                    if (xaName.Value == "connectionString")
                     {
-                        xa2.Value = strConn;
+                        xaConn.Value = strConn;
                     }
                 }
             }

@@ -16,7 +16,7 @@ namespace Velvara.WebService.Setup
             HttpResponse Response = HttpContext.Current.Response;
             JsonModel model = new JsonModel();
             int state = 0;
-            string title_1 = string.Empty;
+            string msg = string.Empty;
             string dbhost = Factory.Request("dbhost");
             string dbuser = Factory.Request("dbuser");
             string dbpass = Factory.Request("dbpass");
@@ -24,7 +24,7 @@ namespace Velvara.WebService.Setup
             string newdb = Factory.Request("NewDB");
             if (string.IsNullOrEmpty(dbhost) || string.IsNullOrEmpty(dbuser) || string.IsNullOrEmpty(dbname))
             {
-                title_1 = "数据库连接信息不完整, 请填写完整!";
+                msg = "数据库连接信息不完整, 请填写完整!";
                 state = 1;
             }
             else
@@ -49,9 +49,9 @@ namespace Velvara.WebService.Setup
                     catch (Exception Ex)
                     {
                         conn.Dispose();
-                        title_1 = "创建数据库出错: " + Ex.Message.ToString();
+                        msg = "创建数据库出错: " + Ex.Message.ToString();
                         state = 1;
-                        model.Add("Msg", title_1);
+                        model.Add("Msg", msg);
                         model.Add("State", state);
                         Response.Write(new Json(model));
                         return;
@@ -60,35 +60,35 @@ namespace Velvara.WebService.Setup
                 else
                 {
                     conn = new SqlConnection(new SqlConnectionStringBuilder { DataSource = dbhost, UserID = dbuser, Password = dbpass, InitialCatalog = dbname }.ConnectionString);
-                    StreamReader Clear = null;
+                    StreamReader clearReader = null;
                     try
                     {
                         conn.Open();
                         cmd.Connection = conn;
                         cmd.CommandType = CommandType.Text;
-                        Clear = new StreamReader(HttpContext.Current.Server.MapPath("~/Installer/Script/Clear.sql"), System.Text.Encoding.UTF8);
-                        string sql_Clear = string.Empty;
-                        string sqlStr_Clear = string.Empty;
-                        while (!Clear.EndOfStream)
+                        clearReader = new StreamReader(HttpContext.Current.Server.MapPath("~/Installer/Script/Clear.sql"), System.Text.Encoding.UTF8);
+                        string clearSql = string.Empty;
+                        string clearLine = string.Empty;
+                        while (!clearReader.EndOfStream)
                         {
-                            sqlStr_Clear = Clear.ReadLine();
-                            if (sqlStr_Clear != "GO")
+                            clearLine = clearReader.ReadLine();
+                            if (clearLine != "GO")
                             {
-                                sql_Clear = sql_Clear + sqlStr_Clear + "\n";
+                                clearSql = clearSql + clearLine + "\n";
                             }
                             else
                             {
-                                cmd.CommandText = sql_Clear;
+                                cmd.CommandText = clearSql;
                                 cmd.ExecuteNonQuery();
-                                sql_Clear = string.Empty;
+                                clearSql = string.Empty;
                             }
                         }
                     }
                     catch (Exception Ex)
                     {
-                        title_1 = "清空数据库出错: " + Ex.Message.ToString();
+                        msg = "清空数据库出错: " + Ex.Message.ToString();
                         state = 1;
-                        model.Add("Msg", title_1);
+                        model.Add("Msg", msg);
                         model.Add("State", state);
                         Response.Write(new Json(model));
                         return;
@@ -97,31 +97,31 @@ namespace Velvara.WebService.Setup
                     {
                         conn.Close();
                         conn.Dispose();
-                        if (Clear != null)
+                        if (clearReader != null)
                         {
-                            Clear.Close();
-                            Clear.Dispose();
+                            clearReader.Close();
+                            clearReader.Dispose();
                         }
                     }
                 }
 
                 //导入数据库脚本
                 conn = new SqlConnection(new SqlConnectionStringBuilder { DataSource = dbhost, UserID = dbuser, Password = dbpass, InitialCatalog = dbname }.ConnectionString);
-                StreamReader sql = null;
+                StreamReader setupReader = null;
                 try
                 {
                     conn.Open();
                     cmd.Connection = conn;
                     cmd.CommandType = CommandType.Text;
-                    sql = new StreamReader(HttpContext.Current.Server.MapPath("~/Installer/Script/Setup.sql"), System.Text.Encoding.UTF8);
+                    setupReader = new StreamReader(HttpContext.Current.Server.MapPath("~/Installer/Script/Setup.sql"), System.Text.Encoding.UTF8);
                     string sqlStr = string.Empty;
-                    string sqlStr_1 = string.Empty;
-                    while (!sql.EndOfStream)
+                    string sqlLine = string.Empty;
+                    while (!setupReader.EndOfStream)
                     {
-                        sqlStr_1 = sql.ReadLine();
-                        if (sqlStr_1 != "GO")
+                        sqlLine = setupReader.ReadLine();
+                        if (sqlLine != "GO")
                         {
-                            sqlStr = sqlStr + sqlStr_1 + "\n";
+                            sqlStr = sqlStr + sqlLine + "\n";
                         }
                         else
                         {
@@ -130,25 +130,25 @@ namespace Velvara.WebService.Setup
                             sqlStr = string.Empty;
                         }
                     }
-                    sql.Close();
-                    sql.Dispose();
+                    setupReader.Close();
+                    setupReader.Dispose();
                 }
                 catch (Exception Ex)
                 {
-                    title_1 = "导入数据库错误: " + Ex.Message.ToString();
+                    msg = "导入数据库错误: " + Ex.Message.ToString();
                     state = 1;
                 }
                 finally
                 {
                     conn.Close();
                     conn.Dispose();
-                    if (sql != null)
+                    if (setupReader != null)
                     {
-                        sql.Close();
+                        setupReader.Close();
                     }
                 }
             }
-            model.Add("Msg", title_1);
+            model.Add("Msg", msg);
             model.Add("State", state);
             Response.Write(new Json(model));
         }

@@ -25,7 +25,7 @@ namespace Velvara.WebService.Setup
             if (string.IsNullOrEmpty(strHost)) strHost = "(local)";
             if (string.IsNullOrEmpty(strUser)) strUser = "sa";
 
-            string LinkSql = new SqlConnectionStringBuilder { DataSource = strHost, UserID = strUser, Password = strPass }.ConnectionString;
+            string strConn = new SqlConnectionStringBuilder { DataSource = strHost, UserID = strUser, Password = strPass }.ConnectionString;
 
             DicModel["Title"] = "<p>选择数据库</p>";
             DicModel["Desc"] = "<p>选择您要将 Yom网络漫画管理系统 V1.0 Beta 安装到的数据库.</p>";
@@ -35,15 +35,15 @@ namespace Velvara.WebService.Setup
             strContent.Append("使用现有数据库: <input type=\"radio\" id=\"selDB\" name=\"selDB\" checked=\"true\" value=\"0\" /><br />");
             strContent.Append("使用新建数据库: <input type=\"radio\" id=\"selDB\" name=\"selDB\" value=\"1\" /></div>");
             strContent.Append("<div id=\"nlist\" style=\"padding-left: 20px; padding-top: 10px;\">");
-            string dbname = "可用的数据库: ";
+            string dbList = "可用的数据库: ";
             try
             {
-                SqlConnection sqlCon = new SqlConnection(LinkSql);
+                SqlConnection sqlCon = new SqlConnection(strConn);
                 SqlCommand cmd = new SqlCommand("select name from master..sysdatabases order by name asc", sqlCon);
                 sqlCon.Open();
                 sqlCon.ChangeDatabase("master");
                 SqlDataReader dr = cmd.ExecuteReader();
-                dbname = dbname + "<select id=\"dblist\">";
+                dbList = dbList + "<select id=\"dblist\">";
                 while (dr.Read())
                 {
                     string strDBName = dr["name"].ToString();
@@ -51,11 +51,11 @@ namespace Velvara.WebService.Setup
                     {
                         if (strDBName != "master" && strDBName != "msdb" && strDBName != "tempdb" && strDBName != "model" && strDBName != "Northwind" && strDBName != "pubs")
                         {
-                            dbname = dbname + "<option value=\"" + strDBName + "\">" + strDBName + "</option>";
+                            dbList = dbList + "<option value=\"" + strDBName + "\">" + strDBName + "</option>";
                         }
                     }
                 }
-                dbname = dbname + "</select>";
+                dbList = dbList + "</select>";
                 sqlCon.Close();
                 cmd.Dispose();
                 dr.Close();
@@ -72,7 +72,7 @@ namespace Velvara.WebService.Setup
             DicModel["Height"] = "30px";
             DicModel["State"] = state;
             DicModel["Msg"] = msg;
-            DicModel["DBList"] = dbname;
+            DicModel["DBList"] = dbList;
             DicModel["DBNew"] = "新数据库名称: <input type=\"text\" id=\"dbnew\" value=\"VelvaraComic\" />";
             DicModel["Button"] = "<input type=\"button\" id=\"Previous\" value=\"&lt; 上一步\" />&nbsp;<input type=\"button\" id=\"Next\" value=\"下一步 &gt;\" />";
 
