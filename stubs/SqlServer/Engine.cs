@@ -7,9 +7,9 @@ using SQLitePCL;
 
 namespace SqlServerStub;
 
-enum K { Space, Str, Ident, Word, Punct }
-readonly record struct Tok(K Kind, string Text);
-enum CT { TinyInt, SmallInt, Int, BigInt, Bit, DateTime, Float, NVarChar, VarBinary }
+enum TokenKind { Space, Str, Ident, Word, Punct }
+readonly record struct Token(TokenKind Kind, string Text);
+enum ColumnType { TinyInt, SmallInt, Int, BigInt, Bit, DateTime, Float, NVarChar, VarBinary }
 
 // One connection's SQLite side: the current database, T-SQL statements and their TDS results.
 sealed class Engine : IDisposable
@@ -81,9 +81,9 @@ sealed class Engine : IDisposable
         else if (failed || statements.Count == 0) w.Done(0xFD, failed ? Tds.DoneError : (ushort)0, 0, 0);
     }
 
-    (ushort status, ushort cmd, long count) Execute(List<Tok> t, Dictionary<string, object> prms, TdsWriter w)
+    (ushort status, ushort cmd, long count) Execute(List<Token> t, Dictionary<string, object> prms, TdsWriter w)
     {
-        var sig = Enumerable.Range(0, t.Count).Where(k => t[k].Kind != K.Space).ToList();
+        var sig = Enumerable.Range(0, t.Count).Where(k => t[k].Kind != TokenKind.Space).ToList();
         string Up(int k) => k >= 0 && k < sig.Count ? t[sig[k]].Text.ToUpperInvariant() : "";
         if (Up(0) == "USE" && sig.Count >= 2)
         {
@@ -116,7 +116,7 @@ sealed class Engine : IDisposable
 
     // Only what SQLite reads differently: SELECT TOP n, 'True'/'False' against bit columns, IDENTITY primary keys, (max) lengths,
     // SCOPE_IDENTITY(), master..sysdatabases; and n(var)char(n) columns get a length check, as SQL Server refuses longer values.
-    string Translate(List<Tok> t, List<int> sig, Func<int, string> Up, out bool sysdatabases)
+    string Translate(List<Token> t, List<int> sig, Func<int, string> Up, out bool sysdatabases)
     {
         var o = t.Select(x => x.Text).ToArray();
         void Blank(int k) => o[sig[k]] = "";
@@ -132,24 +132,24 @@ sealed class Engine : IDisposable
         }
 
         HashSet<string> bitColumns = null;
-        bool IsBitColumn(int k) => k >= 0 && k < sig.Count && t[sig[k]].Kind is K.Ident or K.Word &&
+        bool IsBitColumn(int k) => k >= 0 && k < sig.Count && t[sig[k]].Kind is TokenKind.Ident or TokenKind.Word &&
             (bitColumns ??= BitColumns()).Contains(Unquote(t[sig[k]]));
         bool Compared(int op, int col) => Up(op) is "=" or "<>" or "!=" && IsBitColumn(col);
         for (int k = 0; k < sig.Count; k++)
         {
             var tok = t[sig[k]];
-            if (tok.Kind == K.Str && Unquote(tok).ToLowerInvariant() is var v && (v == "true" || v == "false") && (Compared(k - 1, k - 2) || Compared(k + 1, k + 2)))
+            if (tok.Kind == TokenKind.Str && Unquote(tok).ToLowerInvariant() is var v && (v == "true" || v == "false") && (Compared(k - 1, k - 2) || Compared(k + 1, k + 2)))
                 o[sig[k]] = v == "true" ? "1" : "0";
             if (Up(k) == "MAX" && Up(k - 1) == "(" && Up(k + 1) == ")" && (Up(k - 2).EndsWith("CHAR") || Up(k - 2).EndsWith("BINARY")))
                 o[sig[k]] = "2147483647"; // nvarchar(max): SQLite wants a number there
             if (Up(k) == "SCOPE_IDENTITY" && Up(k + 1) == "(")
                 o[sig[k]] = "last_insert_rowid"; // the connection's last IDENTITY value, as a batch reads it after its INSERT
-            if (tok.Kind is K.Ident or K.Word && Unquote(tok).Equals("sysdatabases", StringComparison.OrdinalIgnoreCase))
+            if (tok.Kind is TokenKind.Ident or TokenKind.Word && Unquote(tok).Equals("sysdatabases", StringComparison.OrdinalIgnoreCase))
             {
                 for (int j = k; Up(j - 1) == ".";)
                 {
                     Blank(--j);
-                    if (j > 0 && Up(j - 1) != "." && t[sig[j - 1]].Kind is K.Ident or K.Word) Blank(--j);
+                    if (j > 0 && Up(j - 1) != "." && t[sig[j - 1]].Kind is TokenKind.Ident or TokenKind.Word) Blank(--j);
                 }
                 o[sig[k]] = "temp.sysdatabases";
                 sysdatabases = true;
@@ -275,7 +275,7 @@ sealed class Engine : IDisposable
 
     void WriteResult(sqlite3_stmt stmt, int columns, List<object[]> rows, TdsWriter w)
     {
-        var types = new CT[columns];
+        var types = new ColumnType[columns];
         var pad = new int[columns];
         w.B(0x81); w.U16(columns);
         for (int c = 0; c < columns; c++)
@@ -284,15 +284,15 @@ sealed class Engine : IDisposable
             w.I32(0); w.U16(1);
             switch (types[c])
             {
-                case CT.TinyInt: w.B(0x26); w.B(1); break;
-                case CT.SmallInt: w.B(0x26); w.B(2); break;
-                case CT.Int: w.B(0x26); w.B(4); break;
-                case CT.BigInt: w.B(0x26); w.B(8); break;
-                case CT.Bit: w.B(0x68); w.B(1); break;
-                case CT.DateTime: w.B(0x6F); w.B(8); break;
-                case CT.Float: w.B(0x6D); w.B(8); break;
-                case CT.NVarChar: w.B(0xE7); w.U16(0xFFFF); w.Bytes(Tds.Collation); break;
-                case CT.VarBinary: w.B(0xA5); w.U16(0xFFFF); break;
+                case ColumnType.TinyInt: w.B(0x26); w.B(1); break;
+                case ColumnType.SmallInt: w.B(0x26); w.B(2); break;
+                case ColumnType.Int: w.B(0x26); w.B(4); break;
+                case ColumnType.BigInt: w.B(0x26); w.B(8); break;
+                case ColumnType.Bit: w.B(0x68); w.B(1); break;
+                case ColumnType.DateTime: w.B(0x6F); w.B(8); break;
+                case ColumnType.Float: w.B(0x6D); w.B(8); break;
+                case ColumnType.NVarChar: w.B(0xE7); w.U16(0xFFFF); w.Bytes(Tds.Collation); break;
+                case ColumnType.VarBinary: w.B(0xA5); w.U16(0xFFFF); break;
             }
             string name = raw.sqlite3_column_name(stmt, c).utf8_to_string() ?? "";
             w.BVarChar(name.Length > 128 ? name.Substring(0, 128) : name);
@@ -304,28 +304,28 @@ sealed class Engine : IDisposable
         }
     }
 
-    static CT? FromDeclaration(string d, out int pad)
+    static ColumnType? FromDeclaration(string d, out int pad)
     {
         pad = 0;
         if (string.IsNullOrWhiteSpace(d)) return null;
         d = d.Trim().ToLowerInvariant();
         var fixedChar = Regex.Match(d, @"^n?char\s*\(\s*(\d+)\s*\)$");
-        if (fixedChar.Success) { pad = int.Parse(fixedChar.Groups[1].Value); return CT.NVarChar; }
-        if (d.Contains("char") || d.Contains("text") || d.Contains("clob") || d.Contains("xml") || d.Contains("uniqueidentifier") || d == "sysname") return CT.NVarChar;
-        if (d.Contains("binary") || d.Contains("image") || d.Contains("blob")) return CT.VarBinary;
-        if (d == "bigint" || d == "integer") return CT.BigInt;
-        if (d == "tinyint") return CT.TinyInt;
-        if (d == "smallint") return CT.SmallInt;
-        if (d.Contains("int")) return CT.Int;
-        if (d == "bit") return CT.Bit;
-        if (d.StartsWith("datetime") || d == "date" || d == "smalldatetime") return CT.DateTime;
-        if (d.Contains("real") || d.Contains("floa") || d.Contains("doub") || d.Contains("dec") || d.Contains("numeric") || d.Contains("money")) return CT.Float;
+        if (fixedChar.Success) { pad = int.Parse(fixedChar.Groups[1].Value); return ColumnType.NVarChar; }
+        if (d.Contains("char") || d.Contains("text") || d.Contains("clob") || d.Contains("xml") || d.Contains("uniqueidentifier") || d == "sysname") return ColumnType.NVarChar;
+        if (d.Contains("binary") || d.Contains("image") || d.Contains("blob")) return ColumnType.VarBinary;
+        if (d == "bigint" || d == "integer") return ColumnType.BigInt;
+        if (d == "tinyint") return ColumnType.TinyInt;
+        if (d == "smallint") return ColumnType.SmallInt;
+        if (d.Contains("int")) return ColumnType.Int;
+        if (d == "bit") return ColumnType.Bit;
+        if (d.StartsWith("datetime") || d == "date" || d == "smalldatetime") return ColumnType.DateTime;
+        if (d.Contains("real") || d.Contains("floa") || d.Contains("doub") || d.Contains("dec") || d.Contains("numeric") || d.Contains("money")) return ColumnType.Float;
         return null;
     }
 
     static readonly Regex StoredDate = new Regex(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3}$");
 
-    static CT FromValues(List<object[]> rows, int c)
+    static ColumnType FromValues(List<object[]> rows, int c)
     {
         bool any = false, ints = true, numbers = true, blobs = true, fitsInt = true, dates = true;
         foreach (var row in rows)
@@ -339,24 +339,24 @@ sealed class Engine : IDisposable
             else ints = numbers = blobs = false;
             dates &= v is string s && StoredDate.IsMatch(s); // e.g. MAX([LastTime]) has no declared type
         }
-        return !any ? CT.Int : ints ? (fitsInt ? CT.Int : CT.BigInt) : numbers ? CT.Float : blobs ? CT.VarBinary : dates ? CT.DateTime : CT.NVarChar;
+        return !any ? ColumnType.Int : ints ? (fitsInt ? ColumnType.Int : ColumnType.BigInt) : numbers ? ColumnType.Float : blobs ? ColumnType.VarBinary : dates ? ColumnType.DateTime : ColumnType.NVarChar;
     }
 
     static SqlError ConversionError(object v, string type) => v is string s
         ? new SqlError(245, $"Conversion failed when converting the nvarchar value '{s}' to data type {type}.")
         : new SqlError(529, $"Explicit conversion from data type {(v is double ? "float" : "varbinary(max)")} to {type} is not allowed.");
 
-    static void WriteValue(TdsWriter w, CT type, object v, int pad)
+    static void WriteValue(TdsWriter w, ColumnType type, object v, int pad)
     {
         var inv = CultureInfo.InvariantCulture;
         if (v == null)
         {
-            if (type is CT.NVarChar or CT.VarBinary) w.I64(-1); else w.B(0);
+            if (type is ColumnType.NVarChar or ColumnType.VarBinary) w.I64(-1); else w.B(0);
             return;
         }
         switch (type)
         {
-            case CT.TinyInt: case CT.SmallInt: case CT.Int: case CT.BigInt:
+            case ColumnType.TinyInt: case ColumnType.SmallInt: case ColumnType.Int: case ColumnType.BigInt:
             {
                 string name = type.ToString().ToLowerInvariant();
                 long l = v switch
@@ -366,14 +366,14 @@ sealed class Engine : IDisposable
                     string s when long.TryParse(s.Trim(), NumberStyles.Integer, inv, out long x) => x,
                     _ => throw ConversionError(v, name),
                 };
-                int size = type switch { CT.TinyInt => 1, CT.SmallInt => 2, CT.Int => 4, _ => 8 };
-                if (type == CT.TinyInt ? l is < 0 or > 255 : size < 8 && (l < -(1L << (size * 8 - 1)) || l >= 1L << (size * 8 - 1)))
+                int size = type switch { ColumnType.TinyInt => 1, ColumnType.SmallInt => 2, ColumnType.Int => 4, _ => 8 };
+                if (type == ColumnType.TinyInt ? l is < 0 or > 255 : size < 8 && (l < -(1L << (size * 8 - 1)) || l >= 1L << (size * 8 - 1)))
                     throw new SqlError(8115, $"Arithmetic overflow error converting expression to data type {name}.");
                 w.B((byte)size);
                 for (int i = 0; i < size; i++) w.B((byte)(l >> (8 * i)));
                 break;
             }
-            case CT.Bit:
+            case ColumnType.Bit:
             {
                 bool b = v switch
                 {
@@ -386,7 +386,7 @@ sealed class Engine : IDisposable
                 w.B(1); w.B(b ? (byte)1 : (byte)0);
                 break;
             }
-            case CT.DateTime:
+            case ColumnType.DateTime:
             {
                 DateTime d = v switch
                 {
@@ -401,7 +401,7 @@ sealed class Engine : IDisposable
                 w.B(8); w.I32(days); w.I32((int)ticks);
                 break;
             }
-            case CT.Float:
+            case ColumnType.Float:
             {
                 double d = v switch
                 {
@@ -413,23 +413,23 @@ sealed class Engine : IDisposable
                 w.B(8); w.I64(BitConverter.DoubleToInt64Bits(d));
                 break;
             }
-            case CT.NVarChar:
+            case ColumnType.NVarChar:
             {
                 string s = v switch { long x => x.ToString(inv), double x => x.ToString("R", inv), byte[] b => "0x" + Convert.ToHexString(b), _ => (string)v };
                 w.Plp(Encoding.Unicode.GetBytes(s.Length < pad ? s.PadRight(pad) : s));
                 break;
             }
-            case CT.VarBinary:
+            case ColumnType.VarBinary:
                 w.Plp(v as byte[] ?? Encoding.UTF8.GetBytes(Convert.ToString(v, inv)));
                 break;
         }
     }
 
-    static string Unquote(Tok t) => t.Kind switch
+    static string Unquote(Token t) => t.Kind switch
     {
-        K.Str => t.Text.Length >= 2 ? t.Text[1..^1].Replace("''", "'") : t.Text,
-        K.Ident when t.Text.StartsWith('[') => t.Text.Substring(1, t.Text.Length - (t.Text.Length > 1 && t.Text.EndsWith(']') ? 2 : 1)).Replace("]]", "]"),
-        K.Ident => t.Text.Trim('"').Replace("\"\"", "\""),
+        TokenKind.Str => t.Text.Length >= 2 ? t.Text[1..^1].Replace("''", "'") : t.Text,
+        TokenKind.Ident when t.Text.StartsWith('[') => t.Text.Substring(1, t.Text.Length - (t.Text.Length > 1 && t.Text.EndsWith(']') ? 2 : 1)).Replace("]]", "]"),
+        TokenKind.Ident => t.Text.Trim('"').Replace("\"\"", "\""),
         _ => t.Text,
     };
 
@@ -442,36 +442,36 @@ sealed class Engine : IDisposable
         return s.Length;
     }
 
-    static List<Tok> Lex(string s)
+    static List<Token> Lex(string s)
     {
-        var r = new List<Tok>();
+        var r = new List<Token>();
         for (int i = 0, n = s.Length; i < n;)
         {
             int st = i;
             char c = s[i], nx = i + 1 < n ? s[i + 1] : '\0';
-            K k;
-            if (char.IsWhiteSpace(c)) { while (i < n && char.IsWhiteSpace(s[i])) i++; k = K.Space; }
-            else if (c == '-' && nx == '-') { while (i < n && s[i] != '\n') i++; k = K.Space; }
-            else if (c == '/' && nx == '*') { int e = s.IndexOf("*/", i + 2, StringComparison.Ordinal); i = e < 0 ? n : e + 2; k = K.Space; }
-            else if (c == '\'' || (c is 'N' or 'n' && nx == '\'')) { if (c != '\'') st = ++i; i = Close(s, i, '\''); k = K.Str; }
-            else if (c == '[') { i = Close(s, i, ']'); k = K.Ident; }
-            else if (c == '"') { i = Close(s, i, '"'); k = K.Ident; }
-            else if (IsWordChar(c)) { while (i < n && IsWordChar(s[i])) i++; k = K.Word; }
-            else { i += i + 1 < n && s.Substring(i, 2) is "<>" or "!=" or ">=" or "<=" or "||" ? 2 : 1; k = K.Punct; }
-            r.Add(new Tok(k, s.Substring(st, i - st)));
+            TokenKind k;
+            if (char.IsWhiteSpace(c)) { while (i < n && char.IsWhiteSpace(s[i])) i++; k = TokenKind.Space; }
+            else if (c == '-' && nx == '-') { while (i < n && s[i] != '\n') i++; k = TokenKind.Space; }
+            else if (c == '/' && nx == '*') { int e = s.IndexOf("*/", i + 2, StringComparison.Ordinal); i = e < 0 ? n : e + 2; k = TokenKind.Space; }
+            else if (c == '\'' || (c is 'N' or 'n' && nx == '\'')) { if (c != '\'') st = ++i; i = Close(s, i, '\''); k = TokenKind.Str; }
+            else if (c == '[') { i = Close(s, i, ']'); k = TokenKind.Ident; }
+            else if (c == '"') { i = Close(s, i, '"'); k = TokenKind.Ident; }
+            else if (IsWordChar(c)) { while (i < n && IsWordChar(s[i])) i++; k = TokenKind.Word; }
+            else { i += i + 1 < n && s.Substring(i, 2) is "<>" or "!=" or ">=" or "<=" or "||" ? 2 : 1; k = TokenKind.Punct; }
+            r.Add(new Token(k, s.Substring(st, i - st)));
         }
         return r;
     }
 
-    static List<List<Tok>> Split(List<Tok> tokens)
+    static List<List<Token>> Split(List<Token> tokens)
     {
-        var result = new List<List<Tok>>();
-        var current = new List<Tok>();
-        foreach (var t in tokens.Append(new Tok(K.Punct, ";")))
+        var result = new List<List<Token>>();
+        var current = new List<Token>();
+        foreach (var t in tokens.Append(new Token(TokenKind.Punct, ";")))
         {
-            if (t.Kind != K.Punct || t.Text != ";") { current.Add(t); continue; }
-            if (current.Any(x => x.Kind != K.Space)) result.Add(current);
-            current = new List<Tok>();
+            if (t.Kind != TokenKind.Punct || t.Text != ";") { current.Add(t); continue; }
+            if (current.Any(x => x.Kind != TokenKind.Space)) result.Add(current);
+            current = new List<Token>();
         }
         return result;
     }

@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 namespace Velvara.Tests
 {
-    /// <summary>Jobs 2 to 10: the admin console, with the requests that Images/Js/_Adm.js sends.</summary>
+    /// <summary>The admin console, with the requests that Images/Js/_Adm.js sends.</summary>
     [Collection("site")]
     public class AdminTests
     {

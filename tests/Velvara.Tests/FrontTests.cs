@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 
 namespace Velvara.Tests
 {
-    /// <summary>Jobs 11 to 17: the front site, on data entered through the console's requests.</summary>
+    /// <summary>The front site, on data entered through the console's requests.</summary>
     [Collection("site")]
     public class FrontTests
     {

@@ -1,6 +1,6 @@
 namespace Velvara.Tests
 {
-    /// <summary>Job 1: the install wizard, on a site of its own.</summary>
+    /// <summary>The install wizard, on a site of its own.</summary>
     public class InstallTests : IDisposable
     {
         private readonly Site site = new Site();
