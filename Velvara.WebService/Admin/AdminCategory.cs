@@ -15,7 +15,6 @@ namespace Velvara.WebService.Admin
     {
         public void OutWrite()
         {
-            HttpResponse Response = HttpContext.Current.Response;
             string ID = Factory.Request("ID");
             string Name = Factory.Request("Name");
             string SaveName = Factory.Request("Save");
